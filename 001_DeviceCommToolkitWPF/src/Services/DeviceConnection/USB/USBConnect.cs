@@ -1,0 +1,299 @@
+using DeviceCommToolkit.WPF.Exceptions;
+using DeviceCommToolkit.WPF.Models;
+using DeviceCommToolkit.WPF.Rules;
+using Device.Net;
+using Hid.Net;
+using Hid.Net.Windows;
+using HidLibrary;
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace DeviceCommToolkit.WPF.Services.DeviceConnection.USB
+{
+    /// <summary>
+    /// USB HID connection: waits up to about 2 s for the device to enumerate, opens the first
+    /// match, sizes packets per device model, then reads reports on a background task.
+    /// </summary>
+    public class USBConnect : BaseDeviceConnect
+    {
+        #region Properties
+        private HidDevice? _device;
+
+
+        /// <summary>
+        /// Static, so every instance shares the last value set by any Connect; it keeps its default
+        /// of 4 for device types not listed in the switch.
+        /// </summary>
+        private static int MTU { get; set; } = 4;
+        private System.Threading.CancellationTokenSource? _listenTokenSource;
+        #endregion
+
+        #region Constructor
+        public USBConnect()
+        {
+
+        }
+        #endregion
+
+        #region Override
+
+        public override async Task<bool> Connect(ConnectInfo connectInfo)
+        {
+            try
+            {
+                Debug.WriteLine($"[Log] {nameof(USBConnect)}.{nameof(Connect)}, Connecting, VID {connectInfo.VendorId:X4}, PID {connectInfo.ProductId:X4}");
+
+                TimerStart();
+
+                _connectInfo = connectInfo;
+                _packetParsing = new Services.Packet.PacketParsing(_connectInfo.DeviceType);
+             
+                IDeviceFactory deviceFactory = new FilterDeviceDefinition(_connectInfo.VendorId, _connectInfo.ProductId).CreateWindowsHidDeviceFactory();
+
+                var deviceList = (await deviceFactory.GetConnectedDeviceDefinitionsAsync()).ToList();
+                if (deviceList.Count == 0)
+                {
+                    // 20 polls of 100 ms each, about 2 s in all, before the device is treated as
+                    // missing.
+                    const int delayMs = 2000 / 20; // 總共 2 秒，每次 100 ms
+                    for (int attempt = 1; attempt <= 20; attempt++)
+                    {
+                        await Task.Delay(delayMs);
+                        deviceList = (await deviceFactory.GetConnectedDeviceDefinitionsAsync()).ToList();
+                        Debug.WriteLine($"[Log] {nameof(USBConnect)}.{nameof(Connect)}, Enum attempt {attempt}, Count {deviceList.Count}");
+                        if (deviceList.Count > 0) break;
+                    }
+                }
+                if (deviceList.Count == 0)
+                    throw new ConnectionException(ConnectionError.找不到USB裝置, $"{nameof(USBConnect)}.{nameof(Connect)}, Device not found");
+
+                // With several matching devices only the first enumerated one is opened.
+                _device = (HidDevice)await deviceFactory.GetDeviceAsync(deviceList[0]);
+
+                await _device.InitializeAsync();
+
+                switch (_connectInfo.DeviceType)
+                {
+                    case DeviceType.ATK921:
+                    case DeviceType.ATK922:
+                        // Two bytes of each report are kept back from the payload, so a 64-byte
+                        // write buffer gives an MTU of 62.
+                        MTU = (int)(_device.WriteBufferSize - 2);
+                        // This feature report goes through HidLibrary to the first device matching
+                        // VID/PID, which need not be the device opened above; if none is found it
+                        // is silently skipped.
+                        Feature([0, 1, 0, 194, 1, 0, 0, 0, 8]);
+                        break;
+
+                    case DeviceType.AKP096:
+                    case DeviceType.AKP097:
+                        MTU = (int)(_device.WriteBufferSize - 2);
+                        break;
+                    case DeviceType.AKP153:
+                        MTU = (int)(_device.WriteBufferSize - 2);
+                        break;
+                }
+
+                // Listening starts before IsConnected is set, so the first incoming reports can
+                // arrive while IsConnected is still false.
+                USBListening();
+
+                IsConnected = true;
+
+                Debug.WriteLine($"[Log] {nameof(USBConnect)}.{nameof(Connect)}, Connected");
+
+                TimerStop();
+
+                OnConnectInvoke(true);
+                return true;
+            }
+            catch (DeviceCommToolkitException deviceCommToolkitex)
+            {
+                // Known toolkit errors pass their own code through; anything else is mapped to a
+                // generic USB connect failure below.
+                TimerStop();
+
+                OnErrorInvoke(deviceCommToolkitex.ErrorCode);
+                OnConnectInvoke(false);
+                return false;
+            }
+            catch (Exception ex)
+            {
+                Debug.WriteLine($"[Exception] {nameof(USBConnect)}.{nameof(Connect)}, Message: {ex.Message}");
+
+                TimerStop();
+
+                OnErrorInvoke(ConnectionError.用USBConnect失敗);
+                OnConnectInvoke(false);
+                return false;
+            }
+        }
+
+        public override async Task<bool> Disconnect()
+        {
+            try
+            {
+                Debug.WriteLine($"[Log] {nameof(USBConnect)}.{nameof(Disconnect)}, Disconnecting");
+
+                // The token is checked only between reads, so a pending ReadAsync is ended by the
+                // Close below rather than by this cancel.
+                _listenTokenSource?.Cancel();  // 先通知 USBListening 停止
+
+                if (_device != null)
+                {
+                    _device.Close();
+                    _device = null;
+                }
+
+                // Cleared after the device is closed; the listener substitutes an empty payload
+                // when this is null.
+                _packetParsing = null;
+
+                IsConnected = false;
+
+                Debug.WriteLine($"[Log] {nameof(USBConnect)}.{nameof(Disconnect)}, Disconnected");
+
+                OnDisconnectInvoke(true);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Debug.WriteLine($"[Exception] {nameof(USBConnect)}.{nameof(Disconnect)}, Message: {ex.Message}");
+
+                OnDisconnectInvoke(false);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// async void: callers cannot await completion or catch errors; every failure is reported
+        /// only through OnErrorInvoke.
+        /// </summary>
+        public override async void Send(byte[] buffer)
+        {
+            try
+            {
+                if (_device == null || !_device.IsInitialized)
+                    throw new ConnectionException(BaseError.裝置未連線, $"{nameof(USBConnect)}.{nameof(Send)}, Device not connected");
+                if(_packetParsing == null)
+                    throw new CommunicationException(BaseError.錯誤的呼叫順序, $"{nameof(USBConnect)}.{nameof(Send)}, `_packetParsing` is null");
+
+                int offset = 0;
+                while (offset < buffer.Length)
+                {
+                    // Each chunk is at most MTU bytes, so a 130-byte buffer with MTU 62 goes out
+                    // as chunks of 62, 62 and 6.
+                    int chunkSize = Math.Min(MTU, buffer.Length - offset);
+                    var chunk = buffer.Skip(offset).Take(chunkSize).ToArray();
+
+                    //Packet Process
+                    var packet = _packetParsing.Packet(chunk);
+                    // Framed packets shorter than the report size are zero-padded to
+                    // WriteBufferSize; longer ones are written as they are.
+                    if (packet!.Length < (int)_device.WriteBufferSize)
+                        Array.Resize(ref packet, (int)_device.WriteBufferSize);
+
+                    await _device.WriteAsync(packet);
+                    // A 10 ms pause between reports, so a large buffer adds about 10 ms per chunk
+                    // to the send time.
+                    await Task.Delay(10);
+
+                    offset += chunkSize;
+                }
+
+            }
+            catch (DeviceCommToolkitException deviceCommToolkitex)
+            {
+                OnErrorInvoke(deviceCommToolkitex.ErrorCode);
+            }
+            catch (System.IO.IOException ioEx)
+            {
+                Debug.WriteLine($"[IOException] {nameof(USBConnect)}.{nameof(Send)}, Message: {ioEx.Message}");
+
+                OnErrorInvoke(ConnectionError.用USBSend訊息失敗);
+            }
+            catch (Exception ex)
+            {
+                Debug.WriteLine($"[Exception] {nameof(USBConnect)}.{nameof(Send)}, Message: {ex.Message}");
+
+                OnErrorInvoke(ConnectionError.用USBSend訊息失敗);
+            }
+        }
+        #endregion
+
+        #region Method
+        private void Feature(byte[] buffer)
+        {
+            try
+            {
+                var dev = HidDevices.Enumerate((int)_connectInfo.VendorId!, (int)_connectInfo.ProductId!).FirstOrDefault();
+                if (dev == null) return;
+
+                dev.WriteFeatureData(buffer);
+            }
+            catch (System.IO.IOException ioEx)
+            {
+                Debug.WriteLine("[IOException] USBConnect.Feature");
+                Debug.WriteLine($"    > Exception Message: {ioEx.Message}");
+
+                OnErrorInvoke(ConnectionError.用USBSend訊息失敗);
+            }
+            catch (Exception ex)
+            {
+                Debug.WriteLine($"[Exception] {nameof(USBConnect)}.{nameof(Feature)}, Message: {ex.Message}");
+
+                OnErrorInvoke(ConnectionError.用USBSend訊息失敗);
+            }
+        }
+
+
+        private void USBListening()
+        {
+            _listenTokenSource = new CancellationTokenSource();
+            var token = _listenTokenSource.Token;
+
+            Task.Run(async () =>
+            {
+                try
+                {
+                    while (!token.IsCancellationRequested)
+                    {
+                        var result = await _device!.ReadAsync();
+                        // A null parser yields an empty payload, so Read can still be called with
+                        // zero bytes.
+                        var payload =  _packetParsing?.Payload(result.Data) ?? Array.Empty<byte>();
+
+                        Read(payload);
+                    }
+                }
+                catch (OperationCanceledException operationCanceledEx)
+                {
+                    Debug.WriteLine($"[OperationCanceledException] USBConnect.USBListening, USB listening stop");
+                    Debug.WriteLine($"    > Exception Message: {operationCanceledEx.Message}");
+                }
+                catch (System.IO.IOException ioEx)
+                {
+                    Debug.WriteLine($"[IOException] USBConnect.USBListening, Device disconnected");
+                    Debug.WriteLine($"    > Exception Message: {ioEx.Message}");
+
+                    OnErrorInvoke(ConnectionError.用USBReceive訊息失敗);
+                    // Only disconnects on IOException while connected, which avoids a second
+                    // Disconnect after a user-requested one; the returned task is not awaited.
+                    if(IsConnected) Disconnect();
+                }
+                catch (Exception ex)
+                {
+                    Debug.WriteLine($"[Exception] {nameof(USBConnect)}.{nameof(USBListening)}, Message: {ex.Message}");
+
+                    // Any other listener failure ends the loop without disconnecting, so
+                    // IsConnected can stay true with nothing reading.
+                    OnErrorInvoke(BaseError.錯誤的呼叫順序);
+                }
+            }, token);
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,114 @@
+using PelraRen.WPF.Services;
+
+namespace PelraRen.WPF.Helpers
+{
+    /// <summary>
+    /// Unit codes are 0 for metric and 1 for imperial; the label methods fall back to metric for
+    /// any other code.
+    /// </summary>
+    public static class UnitHelper
+    {
+        /// <summary>
+        /// Converts region code into unit code.
+        /// </summary>
+        public static int GetUnitTypeByRegion(int region) => region switch
+        {
+            0 => 0,
+            1 => 1
+        };
+
+        /// <summary>
+        /// Returns localized unit label name (Metric/Imperial).
+        /// </summary>
+        public static string GetUnitString(int unitType)
+        {
+            // Any code other than 0 or 1 shows the metric label rather than throwing an exception.
+            return unitType switch
+            {
+                0 => LanguageManager.Instance["SettingsController_Metric_Unit"],
+                1 => LanguageManager.Instance["SettingsController_Imperial_Unit"],
+                _ => LanguageManager.Instance["SettingsController_Metric_Unit"]
+            };
+        }
+
+        /// <summary>
+        /// Returns height unit label (cm / in).
+        /// </summary>
+        public static string GetUnitStringHeight(int unitType)
+        {
+            return unitType switch
+            {
+                0 => LanguageManager.Instance["ProfileController_HeightUnit_Centimeter"],
+                1 => LanguageManager.Instance["ProfileController_HeightUnit_Inches"],
+                _ => LanguageManager.Instance["ProfileController_HeightUnit_Centimeter"]
+            };
+        }
+
+        /// <summary>
+        /// Returns weight unit label (kg / lb).
+        /// </summary>
+        public static string GetUnitStringWeight(int unitType)
+        {
+            return unitType switch
+            {
+                0 => LanguageManager.Instance["ProfileController_WeightUnit_Kilogram"],
+                1 => LanguageManager.Instance["ProfileController_WeightUnit_Pound"],
+                _ => LanguageManager.Instance["ProfileController_WeightUnit_Kilogram"]
+            };
+        }
+
+        /// <summary>
+        /// Converts Kilogram to Pound
+        /// </summary>
+        public static double KgToLb(double kg) => kg * 2.20462262;
+
+        /// <summary>
+        /// Converts Pound to Kilogram
+        /// </summary>
+        public static double LbToKg(double lb) => lb / 2.20462262;
+
+        /// <summary>
+        /// Converts Centimeter to Feet
+        /// </summary>
+        public static double CmToFt(double cm) => cm / 30.48;
+
+        /// <summary>
+        /// Converts Feet to Centimeter
+        /// </summary>
+        public static double FtToCm(double ft) => ft * 30.48;
+
+        /// <summary>
+        /// Converts Centimeter to Inches
+        /// </summary>
+        public static double CmToIn(double cm) => cm / 2.54;
+
+        /// <summary>
+        /// Converts Inches to Centimeter
+        /// </summary>
+        public static double InToCm(double inch) => inch * 2.54;
+
+        /// <summary>
+        /// Converts Centimeter to Feet & Inches
+        /// </summary>
+        public static (int ft, double inch) CmToFtIn(double cm)
+        {
+            // Truncation toward zero gives whole feet; the remainder becomes inches, so 180 cm
+            // gives 5 ft and 10.9 in.
+            int ft = (int)CmToFt(cm);
+            // Rounding to one decimal can yield 12.0 inches for heights just under the next foot,
+            // such as 182.8 cm giving 5 ft 12.0 in.
+            double inch = Math.Round(CmToIn(cm - FtToCm(ft)), 1);
+            return (ft, inch);
+        }
+
+        /// <summary>
+        /// Converts Feet & Inches to Centimeter
+        /// </summary>
+        public static double FtInToCm(int ft, double inch)
+        {
+            // This is the inverse of CmToFtIn; round-tripping shifts the result by up to 0.05 in
+            // (0.127 cm) because of that rounding.
+            return FtToCm(ft) + InToCm(inch);
+        }
+    }
+}

@@ -1,0 +1,180 @@
+using System;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using PelraRen.WPF.Models.Entities.Db;
+using PelraRen.WPF.Models.Shared;
+using PelraRen.WPF.Models.UI;
+using PelraRen.WPF.Services;
+using PelraRen.WPF.Helpers;
+
+
+namespace PelraRen.WPF.ViewModels.Pages;
+
+public partial class SettingsPageViewModel : PageViewModelBase
+{
+
+    [ObservableProperty]
+    private string _buttonSaveIconEnabled;
+
+    [ObservableProperty]
+    public ObservableCollection<SelectOptionModel> _dateFormatOptions;
+
+    [ObservableProperty]
+    private SelectOptionModel _dateFormatSelected;
+
+    [ObservableProperty]
+    public ObservableCollection<SelectOptionModel> _timeFormatOptions;
+
+    [ObservableProperty]
+    private SelectOptionModel _timeFormatSelected;
+
+    [ObservableProperty]
+    private Visibility _timeFormatVisibility = Visibility.Hidden;
+
+    [ObservableProperty]
+    public ObservableCollection<SelectOptionModel> _unitOptions;
+
+    [ObservableProperty]
+    private SelectOptionModel _unitSelected;
+
+    [ObservableProperty]
+    public ObservableCollection<SelectOptionModel> _regionOptions;
+
+    [ObservableProperty]
+    private SelectOptionModel _regionSelected;
+    [ObservableProperty]
+    public ObservableCollection<SelectOptionModel> _syncAfterClearOptions;
+
+    [ObservableProperty]
+    private SelectOptionModel _syncAfterClearSelected;
+
+    [ObservableProperty]
+    private bool _isEdited;
+
+    // Flag to prevent dirty marking when loading settings
+    private bool _suppressEditFlag;
+
+    // Events
+    public event Action<UserData>? OnSaveSettings;
+    public event Action? OnImportData;
+    public event Action? OnExportData;
+
+    // Constructor
+    public SettingsPageViewModel(UserData currentUser) : base(currentUser)
+    {
+        // This runs inside the constructor, so the dirty flag is already clear when the page is
+        // first shown.
+        InitPage();
+    }
+    protected override void OnPropertyChanged(PropertyChangedEventArgs args)
+    {
+        base.OnPropertyChanged(args);
+        // Every change notification except IsEdited marks the page dirty, including option lists
+        // and visibility. Skipping IsEdited itself keeps setting it from recursing back into this
+        // override.
+        if (_suppressEditFlag || args.PropertyName == nameof(IsEdited)) return;
+        IsEdited = true;
+    }
+    [ObservableProperty]
+    private Visibility _syncAfterClearVisibility = Visibility.Hidden;
+
+
+    //Functions
+    protected override void InitPage()
+    {
+        // IsEdited is cleared before suppression starts, so its own notification cannot re-mark
+        // the page. The selections made below are then loaded with suppression on and leave the
+        // page clean.
+        IsEdited = false;
+        _suppressEditFlag = true;
+        InitIcons();
+        InitSettingsOptions();
+        InitSettings(CurrentUser);
+        _suppressEditFlag = false;
+    }
+    private void InitIcons()
+    {
+        ButtonSaveIconEnabled = IconHelper.GetIcon("button_save", "enabled");
+    }
+    private void InitSettingsOptions()
+    {
+        // Init SettingsModels
+        DateFormatOptions = new ObservableCollection<SelectOptionModel>()
+        {
+            new() {Label = DateFormatHelper.GetLabel(0), Value = 0},
+            new() {Label = DateFormatHelper.GetLabel(1), Value = 1 },
+            new() {Label = DateFormatHelper.GetLabel(2), Value = 2 },
+            new() {Label = DateFormatHelper.GetLabel(3), Value = 3 },
+        };
+
+        // Value 1 is listed before 0 here, so display order differs from value order. Selection
+        // matches on Value, not on position.
+        TimeFormatOptions = new ObservableCollection<SelectOptionModel>()
+        {
+            new() {Label = TimeFormatHelper.GetLabel(1), Value = 1 },
+            new() {Label = TimeFormatHelper.GetLabel(0), Value = 0 },
+        };
+
+        UnitOptions = new ObservableCollection<SelectOptionModel>()
+        {
+            new() { Label = UnitHelper.GetUnitString(0), Value = 0 },
+            new() { Label = UnitHelper.GetUnitString(1), Value = 1 },
+        };
+        // Option values are the integer form of RegionType, so they compare directly with the
+        // stored Region.
+        RegionOptions = new ObservableCollection<SelectOptionModel>(){
+            new() { Label =  LanguageManager.Instance["Region_Other"], Value = (int)RegionType.Unknown },
+            new() { Label =  LanguageManager.Instance["Region_USA"], Value = (int)RegionType.USA },
+        };
+
+        SyncAfterClearOptions = new ObservableCollection<SelectOptionModel>()
+        {
+            new () { Label= "Delete data after sync", Value=1},
+            new() {Label= "Do not delete data after sync", Value=0}
+        };
+    }
+
+    private void InitSettings(UserData currentUser)
+    {
+        // FirstOrDefault yields null when the stored value has no matching option, for example a
+        // DateFormat outside 0–3. UpdateCurrentUserFromSettings would then throw on .Value.
+        DateFormatSelected = DateFormatOptions.FirstOrDefault(Option => Option.Value == currentUser.DateFormat);
+        TimeFormatSelected = TimeFormatOptions.FirstOrDefault(Option => Option.Value == currentUser.TimeFormat);
+        UnitSelected = UnitOptions.FirstOrDefault(Option => Option.Value == currentUser.UnitType);
+        RegionSelected = RegionOptions.FirstOrDefault(Option => Option.Value == currentUser.Region);
+
+    }
+
+    public void UpdateCurrentUserFromSettings()
+    {
+        // Only date format, time format and unit are copied back. Region and the sync-after-clear
+        // choice are never written to CurrentUser.
+        CurrentUser.DateFormat = DateFormatSelected.Value;
+        CurrentUser.TimeFormat = TimeFormatSelected.Value;
+        CurrentUser.UnitType = UnitSelected.Value;
+    }
+    // Commands
+    [RelayCommand]
+    private void Save()
+    {
+        // CurrentUser is updated before the event fires, so handlers receive the new values.
+        UpdateCurrentUserFromSettings();
+        OnSaveSettings?.Invoke(CurrentUser);
+    }
+
+    [RelayCommand]
+    private void ImportData()
+    {
+        OnImportData?.Invoke();
+    }
+
+    [RelayCommand]
+    private void ExportData()
+    {
+        OnExportData?.Invoke();
+    }
+}

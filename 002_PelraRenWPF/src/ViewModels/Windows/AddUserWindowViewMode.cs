@@ -1,0 +1,100 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using PelraRen.WPF.Commons;
+using PelraRen.WPF.Helpers;
+using PelraRen.WPF.Models.Shared;
+using Wpf.Ui.Controls;
+using PelraRen.WPF.Services;
+
+namespace PelraRen.WPF.ViewModels.Windows;
+
+public partial class AddUserWindowViewMode : ObservableObject
+{
+    public event Action? RequestClose;
+    public Func<string, bool> CheckEmailDuplicate { get; set; }
+    public bool IsConfirmed { get; private set; } = false;
+
+    [ObservableProperty]
+    private string _profileEmail;
+
+    private UserData _user;
+    public UserData NewUser
+    {
+        get => _user;
+        private set => _user = value;
+    }
+
+    public AddUserWindowViewMode()
+    {
+        NewUser = new UserData();
+    }
+
+    [RelayCommand]
+    private void Confirm()
+    {
+        try
+        {
+            // Checks run in order empty, format, duplicate, so only the first failure is reported
+            // and the duplicate lookup only sees well-formed addresses.
+            if (string.IsNullOrWhiteSpace(ProfileEmail))
+                throw new AppException(10301, "Email Null", null);
+
+            if (!ValidationHelper.IsValidEmail(ProfileEmail))
+                throw new AppException(10304, "Email invalid", null);
+
+            // CheckEmailDuplicate must be set before Confirm runs; if it is null, the exception is
+            // swallowed below and nothing happens.
+            if (CheckEmailDuplicate.Invoke(ProfileEmail))
+                throw new AppException(10303, "Email Duplicate", null);
+
+            // IsConfirmed is set before closing so the owner can tell confirm from cancel once the
+            // window shuts.
+            IsConfirmed = true;
+            NewUser.Email = ProfileEmail;
+            RequestClose?.Invoke();
+        }
+        catch (AppException ex)
+        {
+            switch (ex.ErrorCode)
+            {
+                case 10301:
+                    // Email is Null;
+                    var msgb1 = new MessageBox()
+                    {
+                        Title = "Error",
+                        Content = LanguageManager.Instance["CreateUserController_AlertMessage_EmptyEmail"],
+                        ShowTitle = true,
+                        CloseButtonText = "Close",
+                    };
+                    // Not awaited, so Confirm returns while the message box is still open.
+                    msgb1.ShowDialogAsync();
+                    break;
+                case 10304:
+                    // Email IsInvalid
+                    var msgb2 = new MessageBox()
+                    {
+                        Title = "Error",
+                        Content = LanguageManager.Instance["CreateUserController_AlertMessage_InvalidEmail"],
+                        ShowTitle = true,
+                        CloseButtonText = "Close",
+                    };
+                    msgb2.ShowDialogAsync();
+                    break;
+                case 10303:
+                    // Email Is Duplicate
+                    var msgb3 = new MessageBox()
+                    {
+                        Title = "Error",
+                        Content = LanguageManager.Instance["CreateUserController_AlertMessage_ExistEmail"],
+                        ShowTitle = true,
+                        CloseButtonText = "Close",
+                    };
+                    msgb3.ShowDialogAsync();
+                    break;
+            }
+        }
+        catch (Exception)
+        {
+        }
+    }
+}
