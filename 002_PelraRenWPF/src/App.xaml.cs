@@ -52,7 +52,7 @@ namespace PelraRen.WPF
             );
 
             // 更新語言管理器
-            Services.LanguageManager.Instance.ChangeLanguage(culture);
+            LanguageManager.Instance.ChangeLanguage(culture);
 
             Window window = new MainWindow(new MainWindowViewModel());
             window.Closing += MainWindowClosing;

@@ -41,7 +41,7 @@ public static class PathConfig
     
     // Compute default: {System Drive}\Microlife\AA+
     // e.g, C:\Vallerix\AA+
-    private static readonly string SystemDrive = Path.GetPathRoot(Environment.SystemDirectory) ?? throw new AppException(ErrorCode.Config.Unknown, "Failed to determine the Windows system drive.");
+    private static readonly string SystemDrive = Path.GetPathRoot(OperatingSystem.IsWindows() ? Environment.SystemDirectory : "/") ?? throw new AppException(ErrorCode.Config.Unknown, "Failed to determine the Windows system drive.");
     /// <summary>
     /// Resolved once at type load; if the system drive cannot be found the type initializer throws,
     /// and every later access fails.

@@ -1,3 +1,4 @@
+using DeviceCommToolkit.WPF.Commons;
 using DeviceCommToolkit.WPF.Services.DeviceConnection.BLE;
 using DeviceCommToolkit.WPF.Services.DeviceConnection.USB;
 using DeviceCommToolkit.WPF.Models;
@@ -37,15 +38,15 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection
             // receives turn into empty arrays.
             switch (_deviceType)
             {
-                case (uint)ChipType.WBPO32G:
-                case (uint)ChipType.HT42B564:
-                case (uint)ChipType.PF200:
-                case (uint)ChipType.PF200BTC:
-                case (uint)ChipType.PF200BT:
+                case (uint)DeviceType.USB.WBPO32G:
+                case (uint)DeviceType.USB.HT42B564:
+                case (uint)DeviceType.USB.PF200:
+                case (uint)DeviceType.USB.PF200BTC:
+                case (uint)DeviceType.USB.PF200BT:
                     _deviceConnect = new USBConnect();
                     break;
 
-                case (uint)ChipType.ID10160B0:
+                case (uint)DeviceType.BLE.WBPO32G:
                     _deviceConnect = new BLEConnect();
                     break;
 

@@ -27,6 +27,14 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection
         public event Action<bool> OnScan;
         public event Action<bool> OnPair;
 
+        bool IsConnected { get; }
+
+        /// <summary>
+        /// Connect returns false rather than a ConnectInfo, so callers read ConnectInfo afterwards to
+        /// see what was connected.
+        /// </summary>
+        public ConnectInfo ConnectInfo { get; }
+
         /// <summary>
         /// Asynchronously establishes a connection with the device using the specified connection parameters.
         /// </summary>

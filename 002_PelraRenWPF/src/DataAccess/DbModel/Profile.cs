@@ -70,11 +70,11 @@ namespace PelraRen.WPF.DataAccess.DbModel
         public void Validate()
         {
             if (string.IsNullOrWhiteSpace(Name))
-                throw new AppException((int)ProfileErrorCode.NameNull, "Name is Null");
+                throw new AppException((int)ErrorCode.Profile.NameNull, "Name is Null");
             if (string.IsNullOrWhiteSpace(Email))
-                throw new AppException((int)ProfileErrorCode.emailNull, "Email is Null");
+                throw new AppException((int)ErrorCode.Profile.EmailNull, "Email is Null");
             if (!_birthday.HasValue)
-                throw new AppException((int)ProfileErrorCode.BirthdayNull, "Birthday is Null");
+                throw new AppException((int)ErrorCode.Profile.BirthdayNull, "Birthday is Null");
         }
     }
 }

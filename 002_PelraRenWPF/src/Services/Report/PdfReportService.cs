@@ -24,7 +24,7 @@ namespace PelraRen.WPF.Services.Report
             {
                 if (pfmDataList == null || pfmDataList.Count == 0)
                 {
-                    throw new AppException((int)ErrorCodeEnum.Failure, "No data for PDF.");
+                    throw new AppException(ErrorCode.Pdf.Unknown, "No data for PDF.");
                 }
 
                 var byMonths = SplitIntervalByMonths(pfmDataList, 6);
@@ -128,7 +128,7 @@ namespace PelraRen.WPF.Services.Report
             }
             catch (Exception ex)
             {
-                throw new AppException((int)ErrorCodeEnum.Failure, "PDF generate error: " + ex.Message, ex);
+                throw new AppException(ErrorCode.Pdf.Unknown, "PDF generate error: " + ex.Message, ex);
             }
         }
 
@@ -141,7 +141,7 @@ namespace PelraRen.WPF.Services.Report
                     foreach (var file in pdfFilePathList)
                     {
                         if (!File.Exists(file))
-                            throw new AppException((int)ErrorCodeEnum.FileNotFound, "PDF file not found: " + file);
+                            throw new AppException(ErrorCode.Pdf.FileNotFound, "PDF file not found: " + file);
 
                         using (var doc = PdfReader.Open(file, PdfDocumentOpenMode.Import))
                         {
@@ -156,15 +156,15 @@ namespace PelraRen.WPF.Services.Report
             }
             catch (IOException ex)
             {
-                throw new AppException((int)ErrorCodeEnum.IOError, "Failed to save PDF file: " + outputPath, ex);
+                throw new AppException(ErrorCode.Pdf.SaveFailed, "Failed to save PDF file: " + outputPath, ex);
             }
             catch (PdfReaderException ex)
             {
-                throw new AppException((int)ErrorCodeEnum.InvalidOperation, "Failed to merge PDF files", ex);
+                throw new AppException(ErrorCode.Pdf.MergeFailed, "Failed to merge PDF files", ex);
             }
             catch (Exception ex)
             {
-                throw new AppException((int)ErrorCodeEnum.Failure, "PDF merge error " + ex.Message, ex);
+                throw new AppException(ErrorCode.Pdf.Unknown, "PDF merge error " + ex.Message, ex);
             }
         }
 
@@ -182,7 +182,7 @@ namespace PelraRen.WPF.Services.Report
             }
             catch (Exception ex)
             {
-                throw new AppException((int)ErrorCodeEnum.Failure, "Failed to delete cache files", ex);
+                throw new AppException(ErrorCode.Pdf.Unknown, "Failed to delete cache files", ex);
             }
         }
 
@@ -192,7 +192,7 @@ namespace PelraRen.WPF.Services.Report
         {
             if (!File.Exists(filePath))
             {
-                throw new AppException((int)ErrorCodeEnum.FileNotFound, "HTML file not found: " + filePath);
+                throw new AppException(ErrorCode.Pdf.FileNotFound, "HTML file not found: " + filePath);
             }
 
             return File.ReadAllText(filePath, System.Text.Encoding.UTF8);
@@ -205,7 +205,7 @@ namespace PelraRen.WPF.Services.Report
             Match m = regex.Match(html);
 
             if (!m.Success)
-                throw new AppException((int)ErrorCodeEnum.NotExist, "HTML block not found: " + blockName);
+                throw new AppException(ErrorCode.Pdf.HtmlInvalid, "HTML block not found: " + blockName);
 
             return m.Groups[1].Value;
         }
@@ -216,9 +216,10 @@ namespace PelraRen.WPF.Services.Report
             Regex regex = new Regex(pattern, RegexOptions.IgnoreCase);
 
             if (!regex.Match(html).Success)
-                throw new AppException((int)ErrorCodeEnum.NotExist, "HTML block not found: " + blockName);
+                throw new AppException(ErrorCode.Pdf.HtmlInvalid, "HTML block not found: " + blockName);
 
-            return regex.Replace(html, "$1" + processedHtml + "$2", 1);
+            // An evaluator, not a "$1...$2" pattern, so a "$" in a note or name stays literal text.
+            return regex.Replace(html, m => m.Groups[1].Value + processedHtml + m.Groups[2].Value, 1);
         }
 
         private string ReplacePlaceholder(string processedHtml, string key, string value)
@@ -425,7 +426,7 @@ namespace PelraRen.WPF.Services.Report
 
             if (!File.Exists(chromiumPath))
                 throw new AppException(
-                    (int)ErrorCodeEnum.NotFound,
+                    ErrorCode.Pdf.ChromiumFailed,
                     "Chromium not found: " + chromiumPath
                 );
 

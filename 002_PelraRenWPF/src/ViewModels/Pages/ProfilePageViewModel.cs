@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using PelraRen.WPF.Commons;
 using PelraRen.WPF.Helpers;
 using PelraRen.WPF.Models.Shared;
 using PelraRen.WPF.Models.UI;
@@ -122,18 +123,18 @@ namespace PelraRen.WPF.ViewModels.Pages
             {
                 new SelectOptionModel
                 {
-                    Label = GenderHelper.GetGenderString((int)Gender.Male, false),
-                    Value = (int)Gender.Male
+                    Label = GenderHelper.GetGenderString((int)Gender.Type.Male, false),
+                    Value = (int)Gender.Type.Male
                 },
                 new SelectOptionModel
                 {
-                    Label = GenderHelper.GetGenderString((int)Gender.Female, false),
-                    Value = (int)Gender.Female
+                    Label = GenderHelper.GetGenderString((int)Gender.Type.Female, false),
+                    Value = (int)Gender.Type.Female
                 },
                 new SelectOptionModel
                 {
-                    Label = GenderHelper.GetGenderString((int)Gender.Custom, false),
-                    Value = (int)Gender.Custom
+                    Label = GenderHelper.GetGenderString((int)Gender.Type.Other, false),
+                    Value = (int)Gender.Type.Other
                 }
             };
         }
@@ -156,15 +157,15 @@ namespace PelraRen.WPF.ViewModels.Pages
             // SwitchExpressionException here. Example: 5 ft 10.4 in shows as 5'10".
             ProfileHeight = user.UnitType switch
             {
-                (int)UnitType.Metric => $"{ProfileHeightCm:0.0}",
-                (int)UnitType.Imperial => $"{ProfileHeightFtIn.item1}'{ProfileHeightFtIn.item2:0}\"",
+                (int)Unit.Type.Metric => $"{ProfileHeightCm:0.0}",
+                (int)Unit.Type.Imperial => $"{ProfileHeightFtIn.item1}'{ProfileHeightFtIn.item2:0}\"",
             };
             // Weight is shown in the user's own unit, kilograms or pounds, and written back to the
             // matching field on save.
             ProfileWeight = user.UnitType switch
             {
-                (int)UnitType.Metric => user.Weight,
-                (int)UnitType.Imperial => user.WeightLb,
+                (int)Unit.Type.Metric => user.Weight,
+                (int)Unit.Type.Imperial => user.WeightLb,
             };
             HeightUnit = UnitHelper.GetUnitStringHeight(user.UnitType);
             WeightUnit = UnitHelper.GetUnitStringWeight(user.UnitType);
@@ -194,7 +195,7 @@ namespace PelraRen.WPF.ViewModels.Pages
         private void ProfileHeightLostFocus(UserData user)
         {
             // 英制單位格式驗證（例如：5'10"）
-            if (user.UnitType == (int)UnitType.Imperial)
+            if (user.UnitType == (int)Unit.Type.Imperial)
             {
                 // Accepts only whole feet and whole inches such as 5'10"; decimals, spaces or a
                 // missing quote mark fail and the last stored feet and inches are shown again.
@@ -278,7 +279,7 @@ namespace PelraRen.WPF.ViewModels.Pages
 
             switch (CurrentUser.UnitType)
             {
-                case (int)UnitType.Metric:
+                case (int)Unit.Type.Metric:
                     {
                         // Unparsable text leaves the stored height unchanged instead of writing
                         // zero.
@@ -290,7 +291,7 @@ namespace PelraRen.WPF.ViewModels.Pages
                         CurrentUser.Weight = ProfileWeight;
                         break;
                     }
-                case (int)UnitType.Imperial:
+                case (int)Unit.Type.Imperial:
                     {
                         string pattern = "^(\\d+)'(\\d+)\\\"$";
                         Match match = Regex.Match(ProfileHeight, pattern);

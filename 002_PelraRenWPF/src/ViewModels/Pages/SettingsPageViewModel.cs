@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using PelraRen.WPF.Models.Entities.Db;
+using PelraRen.WPF.Commons;
 using PelraRen.WPF.Models.Shared;
 using PelraRen.WPF.Models.UI;
 using PelraRen.WPF.Services;
@@ -127,8 +127,8 @@ public partial class SettingsPageViewModel : PageViewModelBase
         // Option values are the integer form of RegionType, so they compare directly with the
         // stored Region.
         RegionOptions = new ObservableCollection<SelectOptionModel>(){
-            new() { Label =  LanguageManager.Instance["Region_Other"], Value = (int)RegionType.Unknown },
-            new() { Label =  LanguageManager.Instance["Region_USA"], Value = (int)RegionType.USA },
+            new() { Label =  LanguageManager.Instance["Region_Other"], Value = (int)Region.Type.Other },
+            new() { Label =  LanguageManager.Instance["Region_USA"], Value = (int)Region.Type.USA },
         };
 
         SyncAfterClearOptions = new ObservableCollection<SelectOptionModel>()

@@ -402,7 +402,7 @@ namespace PelraRen.WPF.ViewModels.Windows
 
                         if (_pf200 != null)
                         {
-                            Task<Command> task = _pf200.SendCommandAsync(Read.Memory, commandTimeout: 15000);
+                            Task<Command> task = _pf200.SendCommandAsync(Read.Memory, commandTimeoutMs: 15000);
                             Command command = await task;
 
                             // Any reply code other than 47 is treated as "no data". The catch

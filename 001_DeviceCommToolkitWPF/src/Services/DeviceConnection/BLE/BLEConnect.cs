@@ -5,7 +5,6 @@ using Windows.Security.Cryptography.Certificates;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
 using DeviceCommToolkit.WPF.Commons;
 using DeviceCommToolkit.WPF.Models;
-using DeviceCommToolkit.WPF.Utils;
 using DeviceCommToolkit.WPF.Exceptions;
 using DeviceCommToolkit.WPF.Services.Packet;
 using System.Linq;

@@ -57,7 +57,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                     return;
 
                 // Update existing device or add new device
-                App.Current.Dispatcher.Invoke(() =>
+                System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     // The list is read and changed only on the dispatcher thread, which keeps
                     // these lookups and adds from racing each other.
@@ -101,7 +101,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                 // The expired set is picked off the UI thread but removed on it; an entry
                 // refreshed in between is still removed.
                 var expiredDevices = DiscoveredDevices.Where(d => DateTime.UtcNow - d.LastSeen > _deviceExpirationTime).ToList();
-                App.Current.Dispatcher.Invoke(() =>
+                System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
                     foreach (var device in expiredDevices)
                     {

@@ -1,10 +1,8 @@
 using DeviceCommToolkit.WPF.Exceptions;
 using DeviceCommToolkit.WPF.Models;
-using DeviceCommToolkit.WPF.Rules;
 using Device.Net;
 using Hid.Net;
 using Hid.Net.Windows;
-using HidLibrary;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -68,34 +66,12 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.USB
                     }
                 }
                 if (deviceList.Count == 0)
-                    throw new ConnectionException(ConnectionError.找不到USB裝置, $"{nameof(USBConnect)}.{nameof(Connect)}, Device not found");
+                    throw new ConnectionException(ErrorCode.USB.DeviceNotFound, $"{nameof(USBConnect)}.{nameof(Connect)}, Device not found");
 
                 // With several matching devices only the first enumerated one is opened.
                 _device = (HidDevice)await deviceFactory.GetDeviceAsync(deviceList[0]);
 
                 await _device.InitializeAsync();
-
-                switch (_connectInfo.DeviceType)
-                {
-                    case DeviceType.ATK921:
-                    case DeviceType.ATK922:
-                        // Two bytes of each report are kept back from the payload, so a 64-byte
-                        // write buffer gives an MTU of 62.
-                        MTU = (int)(_device.WriteBufferSize - 2);
-                        // This feature report goes through HidLibrary to the first device matching
-                        // VID/PID, which need not be the device opened above; if none is found it
-                        // is silently skipped.
-                        Feature([0, 1, 0, 194, 1, 0, 0, 0, 8]);
-                        break;
-
-                    case DeviceType.AKP096:
-                    case DeviceType.AKP097:
-                        MTU = (int)(_device.WriteBufferSize - 2);
-                        break;
-                    case DeviceType.AKP153:
-                        MTU = (int)(_device.WriteBufferSize - 2);
-                        break;
-                }
 
                 // Listening starts before IsConnected is set, so the first incoming reports can
                 // arrive while IsConnected is still false.
@@ -126,7 +102,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.USB
 
                 TimerStop();
 
-                OnErrorInvoke(ConnectionError.用USBConnect失敗);
+                OnErrorInvoke(ErrorCode.USB.ConnectFailed);
                 OnConnectInvoke(false);
                 return false;
             }
@@ -177,9 +153,9 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.USB
             try
             {
                 if (_device == null || !_device.IsInitialized)
-                    throw new ConnectionException(BaseError.裝置未連線, $"{nameof(USBConnect)}.{nameof(Send)}, Device not connected");
+                    throw new ConnectionException(ErrorCode.General.NotConnected, $"{nameof(USBConnect)}.{nameof(Send)}, Device not connected");
                 if(_packetParsing == null)
-                    throw new CommunicationException(BaseError.錯誤的呼叫順序, $"{nameof(USBConnect)}.{nameof(Send)}, `_packetParsing` is null");
+                    throw new CommunicationException(ErrorCode.General.Unknown, $"{nameof(USBConnect)}.{nameof(Send)}, `_packetParsing` is null");
 
                 int offset = 0;
                 while (offset < buffer.Length)
@@ -213,43 +189,18 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.USB
             {
                 Debug.WriteLine($"[IOException] {nameof(USBConnect)}.{nameof(Send)}, Message: {ioEx.Message}");
 
-                OnErrorInvoke(ConnectionError.用USBSend訊息失敗);
+                OnErrorInvoke(ErrorCode.USB.WriteFailed);
             }
             catch (Exception ex)
             {
                 Debug.WriteLine($"[Exception] {nameof(USBConnect)}.{nameof(Send)}, Message: {ex.Message}");
 
-                OnErrorInvoke(ConnectionError.用USBSend訊息失敗);
+                OnErrorInvoke(ErrorCode.USB.WriteFailed);
             }
         }
         #endregion
 
         #region Method
-        private void Feature(byte[] buffer)
-        {
-            try
-            {
-                var dev = HidDevices.Enumerate((int)_connectInfo.VendorId!, (int)_connectInfo.ProductId!).FirstOrDefault();
-                if (dev == null) return;
-
-                dev.WriteFeatureData(buffer);
-            }
-            catch (System.IO.IOException ioEx)
-            {
-                Debug.WriteLine("[IOException] USBConnect.Feature");
-                Debug.WriteLine($"    > Exception Message: {ioEx.Message}");
-
-                OnErrorInvoke(ConnectionError.用USBSend訊息失敗);
-            }
-            catch (Exception ex)
-            {
-                Debug.WriteLine($"[Exception] {nameof(USBConnect)}.{nameof(Feature)}, Message: {ex.Message}");
-
-                OnErrorInvoke(ConnectionError.用USBSend訊息失敗);
-            }
-        }
-
-
         private void USBListening()
         {
             _listenTokenSource = new CancellationTokenSource();
@@ -279,7 +230,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.USB
                     Debug.WriteLine($"[IOException] USBConnect.USBListening, Device disconnected");
                     Debug.WriteLine($"    > Exception Message: {ioEx.Message}");
 
-                    OnErrorInvoke(ConnectionError.用USBReceive訊息失敗);
+                    OnErrorInvoke(ErrorCode.USB.ReadFailed);
                     // Only disconnects on IOException while connected, which avoids a second
                     // Disconnect after a user-requested one; the returned task is not awaited.
                     if(IsConnected) Disconnect();
@@ -290,7 +241,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.USB
 
                     // Any other listener failure ends the loop without disconnecting, so
                     // IsConnected can stay true with nothing reading.
-                    OnErrorInvoke(BaseError.錯誤的呼叫順序);
+                    OnErrorInvoke(ErrorCode.General.Unknown);
                 }
             }, token);
         }
