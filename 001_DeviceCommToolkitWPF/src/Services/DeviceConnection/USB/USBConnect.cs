@@ -22,8 +22,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.USB
 
 
         /// <summary>
-        /// Static, so every instance shares the last value set by any Connect; it keeps its default
-        /// of 4 for device types not listed in the switch.
+        /// Static, so every instance shares it; every listed device type keeps its default of 4.
         /// </summary>
         private static int MTU { get; set; } = 4;
         private System.Threading.CancellationTokenSource? _listenTokenSource;
