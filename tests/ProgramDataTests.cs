@@ -8,7 +8,7 @@ using PelraRen.WPF.Services;
 using System.IO;
 using Xunit;
 
-namespace PelraRen.WPF.Tests
+namespace Tests
 {
     /// <summary>
     /// DbService is static, so every class that opens a database through it runs in this one

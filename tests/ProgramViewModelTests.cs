@@ -7,7 +7,7 @@ using PelraRen.WPF.ViewModels.Windows;
 using System.IO;
 using Xunit;
 
-namespace PelraRen.WPF.Tests
+namespace Tests
 {
     /// <summary>
     /// First run through DbService and IniConfig, both static, so it shares the program data

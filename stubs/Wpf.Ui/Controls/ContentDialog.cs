@@ -70,12 +70,8 @@ namespace Wpf.Ui.Controls
                 _body.Children.Add(title);
             }
 
-            if (Content is string text)
-                _body.Children.Add(new System.Windows.Controls.TextBlock { Text = text, TextWrapping = TextWrapping.Wrap });
-            else if (Content is UIElement element)
-                _body.Children.Add(element);
-            else if (Content != null)
-                _body.Children.Add(new ContentPresenter { Content = Content });
+            if (Content != null)
+                _body.Children.Add(ToElement(Content));
 
             var buttons = new StackPanel
             {
@@ -130,6 +126,19 @@ namespace Wpf.Ui.Controls
             _hostContentBefore = null;
             Debug.WriteLine($"[ContentDialog][Hide] {result}");
             shown.TrySetResult(result);
+        }
+
+        /// <summary>
+        /// A string shown wrapped, an element as it is, anything else in a ContentPresenter.
+        /// </summary>
+        internal static UIElement ToElement(object content)
+        {
+            return content switch
+            {
+                string text => new System.Windows.Controls.TextBlock { Text = text, TextWrapping = TextWrapping.Wrap },
+                UIElement element => element,
+                _ => new ContentPresenter { Content = content },
+            };
         }
 
         private void AddButton(Panel panel, string text, ContentDialogResult result)

@@ -54,12 +54,8 @@ namespace Wpf.Ui.Controls
             // The caller's Content moves into the layout, under the title and above the button.
             var message = Content;
             Content = body;
-            if (message is string text)
-                body.Children.Add(new System.Windows.Controls.TextBlock { Text = text, TextWrapping = TextWrapping.Wrap });
-            else if (message is UIElement element)
-                body.Children.Add(element);
-            else if (message != null)
-                body.Children.Add(new ContentPresenter { Content = message });
+            if (message != null)
+                body.Children.Add(ContentDialog.ToElement(message));
 
             var close = new Button
             {
