@@ -2,6 +2,7 @@ using DeviceCommToolkit.WPF.Commons;
 using DeviceCommToolkit.WPF.Services.DeviceConnection;
 using VallerixCommand.Core.Commands.PF200;
 using VallerixCommand.Core.Device.PF200;
+using VallerixCommand.Core.Exceptions;
 using VallerixCommand.Core.Models;
 
 // Connects to a PF200 meter over USB HID, prints its clock and memory, and disconnects.
@@ -21,7 +22,15 @@ if (!await connected.Task.WaitAsync(timeout))
     return 1;
 }
 
-Console.WriteLine($"Clock: {parsing.GetClock(await Ask(Read.Clock))}");
+Command clock = await Ask(Read.Clock);
+try
+{
+    Console.WriteLine($"Clock: {parsing.GetClock(clock)}");
+}
+catch (ParsingException e)
+{
+    Console.WriteLine($"Clock: not set (error {e.ErrorCode})");
+}
 
 Command memory = await Ask(Read.Memory);
 if (memory.CommandCode != 47)

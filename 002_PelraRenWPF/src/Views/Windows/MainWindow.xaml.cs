@@ -67,6 +67,15 @@ namespace PelraRen.WPF.Views.Windows
         }
 
         /// <summary>
+        /// Pages are shown by setting a Frame's Content, so the Frames keep no back history:
+        /// old pages are released and BrowseBack has nowhere to go.
+        /// </summary>
+        private void Frame_Navigated(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            ((System.Windows.Controls.Frame)sender).RemoveBackEntry();
+        }
+
+        /// <summary>
         /// 視窗載入時依工作區尺寸設定視窗初始大小與位置，並初始化裝置連線
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs e)
