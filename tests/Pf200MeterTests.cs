@@ -1,5 +1,8 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using DeviceCommToolkit.WPF.Commons;
 using DeviceCommToolkit.WPF.Services.DeviceConnection;
+using PelraRen.WPF.Services.PF200;
 using VallerixCommand.Core.Commands.PF200;
 using VallerixCommand.Core.Device.PF200;
 using VallerixCommand.Core.Exceptions;
@@ -94,26 +97,136 @@ namespace Tests
             Assert.Equal(501002, ex.ErrorCode);
         }
 
+        [Fact]
+        public async Task ConnectAgain_AfterAFailedConnect_RaisesEachEventOnce()
+        {
+            var events = new List<string>();
+            await WithStandIn(State, async () =>
+            {
+                var services = new DeviceConnectServices(DeviceType.USB.PF200);
+                var failed = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+                var connected = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+                var disconnected = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+                services.OnConnect += status => { lock (events) events.Add($"connect {status}"); (status ? connected : failed).TrySetResult(); };
+                services.OnDisconnect += status => { lock (events) events.Add($"disconnect {status}"); disconnected.TrySetResult(); };
+
+                services.Connect(0x5678, 0x1234);
+                await failed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                services.Connect(0x5500, 0x04B4);
+                await connected.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                services.Disconnect();
+                await disconnected.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                await Task.Delay(200);
+                return 0;
+            });
+
+            Assert.Equal(["connect False", "connect True", "disconnect True"], events);
+        }
+
+        [Fact]
+        public async Task Pf200Services_WithNoOnParsingSubscriber_SendCommandAsyncGivesTheReply()
+        {
+            DateTime clock = await WithStandIn(State, async () =>
+            {
+                PF200Services services = await ConnectPf200Services();
+                try
+                {
+                    return new PF200Parsing().GetClock(await services.SendCommandAsync(Read.Clock));
+                }
+                finally
+                {
+                    Field<DeviceConnectServices>(services, "_deviceConnect").Disconnect();
+                }
+            });
+
+            Assert.InRange(clock, new DateTime(2026, 12, 13, 9, 30, 0), new DateTime(2026, 12, 13, 9, 31, 0));
+        }
+
+        [Fact]
+        public async Task Pf200Services_DisconnectWhileACommandWaits_FailsItAndTakesCommandsAfterReconnect()
+        {
+            await WithStandIn(State, async () =>
+            {
+                PF200Services services = await ConnectPf200Services();
+                // The meter answers no command 0x7F, so the command still waits when the link drops.
+                Task<Command> waiting = services.SendCommandAsync([0x7F], readTimeoutMs: 300);
+                Field<DeviceConnectServices>(services, "_deviceConnect").Disconnect();
+
+                var ex = await Assert.ThrowsAsync<PelraRen.WPF.Commons.AppException>(() => waiting.WaitAsync(TimeSpan.FromSeconds(5)));
+                Assert.Equal(52101, ex.ErrorCode);
+
+                await ConnectPf200Services(services);
+                try
+                {
+                    Assert.Equal(0x20, (await services.SendCommandAsync(Read.Clock)).CommandCode);
+                }
+                finally
+                {
+                    Field<DeviceConnectServices>(services, "_deviceConnect").Disconnect();
+                }
+                return 0;
+            });
+        }
+
         /// <summary>
-        /// Writes the state file, points PF200_STANDIN at it, connects, runs the test, disconnects.
+        /// PF200Services without the window that its constructor hooks: connected as its start-up
+        /// connect does it, to the first listed device, the PF200 stand-in.
         /// </summary>
-        private static async Task<T> WithMeter<T>(string state, Func<Meter, Task<T>> test)
+        private static async Task<PF200Services> ConnectPf200Services(PF200Services? services = null)
+        {
+            services ??= (PF200Services)RuntimeHelpers.GetUninitializedObject(typeof(PF200Services));
+            var connected = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Action<bool> onConnect = status => connected.TrySetResult(status);
+            services.OnConnect += onConnect;
+            typeof(PF200Services).GetMethod("Connect", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(services, [PelraRen.WPF.Commons.DeviceList.Usb[0]]);
+            Assert.True(await connected.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            services.OnConnect -= onConnect;
+            return services;
+        }
+
+        private static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner)!;
+        }
+
+        /// <summary>
+        /// Writes the state file, points PF200_STANDIN at it, runs the test, then clears both.
+        /// </summary>
+        private static async Task<T> WithStandIn<T>(string state, Func<Task<T>> test)
         {
             string stateFile = Path.GetTempFileName();
             File.WriteAllText(stateFile, state);
             Environment.SetEnvironmentVariable("PF200_STANDIN", stateFile);
-            var meter = new Meter();
             try
             {
-                await meter.Connect();
-                return await test(meter);
+                return await test();
             }
             finally
             {
-                await meter.Disconnect();
                 Environment.SetEnvironmentVariable("PF200_STANDIN", null);
                 File.Delete(stateFile);
             }
+        }
+
+        /// <summary>
+        /// Connects a meter on the stand-in, runs the test, disconnects.
+        /// </summary>
+        private static Task<T> WithMeter<T>(string state, Func<Meter, Task<T>> test)
+        {
+            return WithStandIn(state, async () =>
+            {
+                var meter = new Meter();
+                try
+                {
+                    await meter.Connect();
+                    return await test(meter);
+                }
+                finally
+                {
+                    await meter.Disconnect();
+                }
+            });
         }
 
         /// <summary>

@@ -67,9 +67,10 @@ namespace PelraRen.WPF
 
             // 2) 讓視窗尺寸被邏輯像素約束（防止極端 125%/150% 時過大）
             var wa = SystemParameters.WorkArea;
-            // A work area 1920 wide at 0.667 gives MaxWidth 1280.
-            win.MaxWidth = Math.Floor(wa.Width * sx);
-            win.MaxHeight = Math.Floor(wa.Height * sy);
+            // WorkArea is already in logical units: a screen 1920 px wide at 150% gives 1280, and
+            // MaxWidth 1280 is the whole screen.
+            win.MaxWidth = Math.Floor(wa.Width);
+            win.MaxHeight = Math.Floor(wa.Height);
         }
     }
 }

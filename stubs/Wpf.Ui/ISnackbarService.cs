@@ -1,4 +1,4 @@
-// Stand-in for the WPF-UI package (not served here): ISnackbarService, the service that holds a window's SnackbarPresenter.
+// Stand-in for the WPF-UI package (not served here): ISnackbarService, the service that shows short messages in a window's SnackbarPresenter.
 using Wpf.Ui.Controls;
 
 namespace Wpf.Ui
@@ -9,5 +9,7 @@ namespace Wpf.Ui
     public interface ISnackbarService
     {
         void SetSnackbarPresenter(SnackbarPresenter contentPresenter);
+
+        void Show(string title, string message, ControlAppearance appearance, IconElement? icon, TimeSpan timeout);
     }
 }

@@ -37,6 +37,10 @@ namespace PelraRen.WPF.DataAccess
                 }
 
                 _connection = conn;
+
+                // Schema creation runs only after a successful key check, and a failure in it
+                // disposes the connection like a failed key check.
+                EnsureSchema();
             }
             catch
             {
@@ -46,10 +50,6 @@ namespace PelraRen.WPF.DataAccess
                 SqliteConnection.ClearAllPools();
                 throw new AppException(40099, "Failed to open database.");
             }
-
-            // Schema creation runs only after a successful key check, because _connection is
-            // assigned only on that path.
-            EnsureSchema();
         }
 
         /// <summary>

@@ -92,12 +92,11 @@ namespace PelraRen.WPF.Helpers
         /// </summary>
         public static (int ft, double inch) CmToFtIn(double cm)
         {
-            // Truncation toward zero gives whole feet; the remainder becomes inches, so 180 cm
-            // gives 5 ft and 10.9 in.
-            int ft = (int)CmToFt(cm);
-            // Rounding to one decimal can yield 12.0 inches for heights just under the next foot,
-            // such as 182.8 cm giving 5 ft 12.0 in.
-            double inch = Math.Round(CmToIn(cm - FtToCm(ft)), 1);
+            // The inches are rounded to one decimal before whole feet are taken, so 180 cm gives
+            // 5 ft 10.9 in and 182.8 cm gives 6 ft 0.0 in, not 5 ft 12.0 in.
+            double totalInch = Math.Round(CmToIn(cm), 1);
+            int ft = (int)(totalInch / 12);
+            double inch = Math.Round(totalInch - ft * 12, 1);
             return (ft, inch);
         }
 

@@ -9,5 +9,6 @@ namespace Wpf.Ui.Controls
         Primary,
         Secondary,
         Light,
+        Danger,
     }
 }

@@ -67,12 +67,15 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection
         /// <param name="vendorId">The unique identifier for the vendor of the device to connect to.</param>
         public async void Connect(uint productId, uint vendorId)
         {
-            // The handlers are added again on every call, so connecting twice without
-            // disconnecting delivers each event twice.
             if (_deviceConnect == null) return;
 
             // Subscribe before connecting so that connect events raised during Connect are not
-            // missed.
+            // missed. Each handler is removed first, so connecting again without disconnecting
+            // still delivers each event once.
+            _deviceConnect.OnConnect -= OnConnectInternal;
+            _deviceConnect.OnDisconnect -= OnDisconnectInternal;
+            _deviceConnect.OnRead -= OnReadInternal;
+            _deviceConnect.OnError -= OnErrorInternal;
             _deviceConnect.OnConnect += OnConnectInternal;
             _deviceConnect.OnDisconnect += OnDisconnectInternal;
             _deviceConnect.OnRead += OnReadInternal;
@@ -92,6 +95,12 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection
         {
             if (_deviceConnect == null) return;
 
+            _deviceConnect.OnConnect -= OnConnectInternal;
+            _deviceConnect.OnDisconnect -= OnDisconnectInternal;
+            _deviceConnect.OnRead -= OnReadInternal;
+            _deviceConnect.OnError -= OnErrorInternal;
+            _deviceConnect.OnScan -= OnScan;
+            _deviceConnect.OnPair -= OnPair;
             _deviceConnect.OnConnect += OnConnectInternal;
             _deviceConnect.OnDisconnect += OnDisconnectInternal;
             _deviceConnect.OnRead += OnReadInternal;
@@ -118,13 +127,15 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection
             if (_deviceConnect == null) return;
 
             // Handlers are removed only after the disconnect completes, so its disconnect events
-            // still reach subscribers. OnScan and OnPair are not removed here.
+            // still reach subscribers.
             await _deviceConnect.Disconnect();
 
             _deviceConnect.OnConnect -= OnConnectInternal;
             _deviceConnect.OnDisconnect -= OnDisconnectInternal;
             _deviceConnect.OnRead -= OnReadInternal;
             _deviceConnect.OnError -= OnErrorInternal;
+            _deviceConnect.OnScan -= OnScan;
+            _deviceConnect.OnPair -= OnPair;
         }
 
 

@@ -107,11 +107,12 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection
 
             // 構建通知注冊
             IntPtr devBroadcastDevInterfacePtr = Marshal.AllocHGlobal(devBroadcastDevInterface.dbcc_size);
-            // The filter buffer from AllocHGlobal is not freed here.
             Marshal.StructureToPtr(devBroadcastDevInterface, devBroadcastDevInterfacePtr, true);
 
             // 註冊窗口通知
             notificationHandle = RegisterDeviceNotification(windowHandle, devBroadcastDevInterfacePtr, DEVICE_NOTIFY_WINDOW_HANDLE);
+            // The filter is read during the call only, so its buffer is freed at once.
+            Marshal.FreeHGlobal(devBroadcastDevInterfacePtr);
         }
 
         public static void Unregister()

@@ -32,7 +32,8 @@ CREATE TABLE IF NOT EXISTS Config (
             cmd.CommandText = "SELECT value FROM Config WHERE key = @key";
             cmd.Parameters.AddWithValue("@key", key);
 
-            return cmd.ExecuteScalar()?.ToString();
+            // A stored NULL comes back as DBNull, which is not a string, so it reads as null.
+            return cmd.ExecuteScalar() as string;
         }
 
         public void Set(string key, string value)

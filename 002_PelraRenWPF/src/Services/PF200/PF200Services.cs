@@ -236,7 +236,7 @@ namespace PelraRen.WPF.Services.PF200
         /// <param name="command"></param>
         private void OnParsingInternal(Command command)
         {
-            OnParsing.Invoke(command);
+            OnParsing?.Invoke(command);
         }
 
         /// <summary>
@@ -315,10 +315,11 @@ namespace PelraRen.WPF.Services.PF200
                 readTimer.Stop();
             }
 
+            // A disconnect while the command waits clears both fields, so they may be null here.
             void Cleanup()
             {
-                _commandParsing.OnParsing -= ParsingHandler;
-                _deviceConnect.OnRead -= ReadHandler;
+                _commandParsing?.OnParsing -= ParsingHandler;
+                _deviceConnect?.OnRead -= ReadHandler;
 
                 responseTimer.Stop();
                 responseTimer.Dispose();

@@ -154,6 +154,10 @@ namespace PelraRen.WPF.Services.Report
                     mergedDoc.Save(outputPath);
                 }
             }
+            catch (AppException)
+            {
+                throw;
+            }
             catch (IOException ex)
             {
                 throw new AppException(ErrorCode.Pdf.SaveFailed, "Failed to save PDF file: " + outputPath, ex);

@@ -151,11 +151,12 @@ public partial class SettingsPageViewModel : PageViewModelBase
 
     public void UpdateCurrentUserFromSettings()
     {
-        // Only date format, time format and unit are copied back. Region and the sync-after-clear
-        // choice are never written to CurrentUser.
+        // Date format, time format, unit and region are copied back. The sync-after-clear choice
+        // is hidden and is not part of CurrentUser.
         CurrentUser.DateFormat = DateFormatSelected.Value;
         CurrentUser.TimeFormat = TimeFormatSelected.Value;
         CurrentUser.UnitType = UnitSelected.Value;
+        CurrentUser.Region = RegionSelected.Value;
     }
     // Commands
     [RelayCommand]

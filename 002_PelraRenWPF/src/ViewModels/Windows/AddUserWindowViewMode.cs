@@ -42,8 +42,8 @@ public partial class AddUserWindowViewMode : ObservableObject
             if (!ValidationHelper.IsValidEmail(ProfileEmail))
                 throw new AppException(10304, "Email invalid", null);
 
-            // CheckEmailDuplicate must be set before Confirm runs; if it is null, the exception is
-            // swallowed below and nothing happens.
+            // CheckEmailDuplicate must be set before Confirm runs; if it is null, or the lookup
+            // fails, the error is shown in a message box below.
             if (CheckEmailDuplicate.Invoke(ProfileEmail))
                 throw new AppException(10303, "Email Duplicate", null);
 
@@ -93,8 +93,9 @@ public partial class AddUserWindowViewMode : ObservableObject
                     break;
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            new MessageBox() { Title = "Error", Content = ex.Message, ShowTitle = true, CloseButtonText = "Close" }.ShowDialogAsync();
         }
     }
 }

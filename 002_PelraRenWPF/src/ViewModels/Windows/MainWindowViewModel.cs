@@ -35,11 +35,18 @@ namespace PelraRen.WPF.ViewModels.Windows
 {
     public partial class MainWindowViewModel : ObservableObject
     {
+        /// <summary>
+        /// Shows the failure to the user in the window's snackbar.
+        /// </summary>
         private void ProcessAppException(AppException ex, [CallerMemberName] string source = "")
-        { }
+        {
+            ShowSnackbarAsync?.Invoke("Error", $"{ex.Message} ({ex.ErrorCode})", ControlAppearance.Danger, null!, 5);
+        }
 
         private void ProcessAppException(Exception ex, [CallerMemberName] string source = "")
-        { }
+        {
+            ShowSnackbarAsync?.Invoke("Error", ex.Message, ControlAppearance.Danger, null!, 5);
+        }
 
 
         public Action<PfmData> DeletePfmRequested { get; set; } = null!;
@@ -312,10 +319,14 @@ namespace PelraRen.WPF.ViewModels.Windows
                 }
 
                 // A missing guide is raised as an AppException so it goes through the same
-                // handling as other app errors. Only AppException is caught here.
+                // handling as other app errors, as does a failure to open it.
                 throw new AppException(66002, "Quick Guide PDF not found");
             }
             catch (AppException ex)
+            {
+                ProcessAppException(ex);
+            }
+            catch (Exception ex)
             {
                 ProcessAppException(ex);
             }
@@ -451,6 +462,7 @@ namespace PelraRen.WPF.ViewModels.Windows
                                 await taskResetBestValue;
                             }
 
+                            bool allStored = true;
                             foreach (VallerixCommand.Core.Device.PF200.Record record in records)
                             {
                                 Pfm pfm = new Pfm()
@@ -464,12 +476,12 @@ namespace PelraRen.WPF.ViewModels.Windows
 
                                 // PfmInsert skips records that already exist, so importing the
                                 // same memory twice adds no duplicates.
-                                PfmInsert(pfm);
+                                allStored &= PfmInsert(pfm);
                             }
 
-                            // The meter memory is cleared only after every record has been handed
-                            // to the database, and only when the user setting asks for it.
-                            if (DbConfig.SyncAfterClear == 1)
+                            // The meter memory is cleared only after every record has been stored
+                            // in the database, and only when the user setting asks for it.
+                            if (DbConfig.SyncAfterClear == 1 && allStored)
                             {
                                 Task<Command> taskClear = _pf200.SendCommandAsync(Clear.Memory);
                                 Command command1 = await taskClear;
@@ -949,15 +961,16 @@ namespace PelraRen.WPF.ViewModels.Windows
 
                                     if (response == 1)
                                     {
+                                        bool allStored = true;
                                         foreach (Pfm pfm in importAA.PfmList)
                                         {
                                             // Imported legacy readings are reassigned to the
                                             // current user, whichever user they came from.
                                             pfm.AccountID = _user.Id;
-                                            PfmInsert(pfm);
+                                            allStored &= PfmInsert(pfm);
                                         }
 
-                                        await ShowDialogAsync(LanguageManager.Instance["SettingsController_AlertMessage_ImportSuccess"], Array.Empty<string>(), "", LanguageManager.Instance["Dialog_OK"], false);
+                                        await ShowDialogAsync(LanguageManager.Instance[allStored ? "SettingsController_AlertMessage_ImportSuccess" : "SettingsController_AlertMessage_ImportFailed"], Array.Empty<string>(), "", LanguageManager.Instance["Dialog_OK"], false);
                                     }
                                 }
                                 break;

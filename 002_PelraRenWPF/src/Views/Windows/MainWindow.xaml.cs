@@ -316,6 +316,7 @@ namespace PelraRen.WPF.Views.Windows
 
         public async Task ShowSnackbarAsync(string title, string message, ControlAppearance appearance = ControlAppearance.Light, IconElement? icon = null, double timeoutSeconds = 0)
         {
+            _snackbarService.Show(title, message, appearance, icon, TimeSpan.FromSeconds(timeoutSeconds));
         }
     }
 }

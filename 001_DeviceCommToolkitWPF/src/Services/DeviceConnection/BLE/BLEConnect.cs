@@ -125,6 +125,9 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
             }
             catch (ConnectionException e)
             {
+                // A device opened here is released, so a later Connect is not refused with 101004;
+                // on 101004 itself the held device belongs to the live connection and stays.
+                if (e.ErrorCode != 101004) { _device?.Dispose(); _device = null; }
                 OnErrorInvoke(e.ErrorCode);
                 TimerStop();
                 OnConnectInvoke(false);
@@ -134,6 +137,8 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
             {
                 Exception ex = e;
                 Debug.WriteLine($"[Exception] {nameof(BLEConnect)}.{nameof(Connect)}, Message: {ex.Message}");
+                _device?.Dispose();
+                _device = null;
                 TimerStop();
                 OnConnectInvoke(false);
                 return false;
@@ -185,6 +190,10 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
             {
                 Exception ex = e;
                 Debug.WriteLine($"[Exception] {nameof(BLEConnect)}.{nameof(Disconnect)}, Message: {ex.Message}");
+                // A device gone out of range still has its handle released, so it can be
+                // connected again.
+                _device?.Dispose();
+                _device = null;
                 OnDisconnectInvoke(false);
                 return false;
             }
@@ -223,7 +232,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
             {
                 Debug.WriteLine($"[Log] {nameof(BLEConnect)}.{nameof(Pair)}, Bluetooth address: {bluetoothAddress:X}");
 
-                BluetoothLEDevice? device = await BluetoothLEDevice.FromBluetoothAddressAsync(bluetoothAddress);
+                using BluetoothLEDevice? device = await BluetoothLEDevice.FromBluetoothAddressAsync(bluetoothAddress);
 
                 if (device == null) {
                     Debug.WriteLine($"[Log] BLEConnect.Pair, Unable to find device");
@@ -255,8 +264,8 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
 
         /// <summary>
         /// async void, so callers cannot await completion or see failures; any exception in the
-        /// loop is reported only through OnErrorInvoke(123020), and the remaining chunks are not
-        /// sent.
+        /// loop, or a write whose status is not Success, is reported only through
+        /// OnErrorInvoke(123020), and the remaining chunks are not sent.
         /// </summary>
         public override async void Send(byte[] buffer)
         {
@@ -277,7 +286,8 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                     
                     // The next chunk is written only after this write-with-response completes, so
                     // chunks reach the device in order.
-                    await _characteristics[GattType.WBPO32G.Characteristic.Write]!.WriteValueAsync(packet.AsBuffer(), GattWriteOption.WriteWithResponse);
+                    GattCommunicationStatus status = await _characteristics[GattType.WBPO32G.Characteristic.Write]!.WriteValueAsync(packet.AsBuffer(), GattWriteOption.WriteWithResponse);
+                    if (status != GattCommunicationStatus.Success) throw new CommunicationException(123020, $"BLEConnect.Send, Write status {status}");
 
                     offset += count;
 

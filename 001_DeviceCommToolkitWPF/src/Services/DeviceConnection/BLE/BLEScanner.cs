@@ -51,8 +51,8 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                     return;
 
                 // A null result means no device object could be created for this address, so the
-                // advertisement is dropped.
-                BluetoothLEDevice? device = await BluetoothLEDevice.FromBluetoothAddressAsync(bluetoothAddress);
+                // advertisement is dropped. The object is released once its details are read.
+                using BluetoothLEDevice? device = await BluetoothLEDevice.FromBluetoothAddressAsync(bluetoothAddress);
                 if (device == null)
                     return;
 

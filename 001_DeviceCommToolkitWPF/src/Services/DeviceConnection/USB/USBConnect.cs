@@ -22,9 +22,9 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.USB
 
 
         /// <summary>
-        /// Static, so every instance shares it; every listed device type keeps its default of 4.
+        /// Per instance; every listed device type keeps its default of 4.
         /// </summary>
-        private static int MTU { get; set; } = 4;
+        private int MTU { get; set; } = 4;
         private System.Threading.CancellationTokenSource? _listenTokenSource;
         #endregion
 
@@ -229,18 +229,23 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.USB
                     Debug.WriteLine($"[IOException] USBConnect.USBListening, Device disconnected");
                     Debug.WriteLine($"    > Exception Message: {ioEx.Message}");
 
+                    // A read ended by a user-requested Disconnect, which cancels the token
+                    // before closing the device, is neither an error nor a second Disconnect.
+                    if (token.IsCancellationRequested) return;
+
                     OnErrorInvoke(ErrorCode.USB.ReadFailed);
-                    // Only disconnects on IOException while connected, which avoids a second
-                    // Disconnect after a user-requested one; the returned task is not awaited.
+                    // Only disconnects on IOException while connected; the returned task is not
+                    // awaited.
                     if(IsConnected) Disconnect();
                 }
                 catch (Exception ex)
                 {
                     Debug.WriteLine($"[Exception] {nameof(USBConnect)}.{nameof(USBListening)}, Message: {ex.Message}");
 
-                    // Any other listener failure ends the loop without disconnecting, so
-                    // IsConnected can stay true with nothing reading.
+                    // Any other listener failure ends the loop, so it disconnects too rather than
+                    // leave IsConnected true with nothing reading.
                     OnErrorInvoke(ErrorCode.General.Unknown);
+                    if(IsConnected) Disconnect();
                 }
             }, token);
         }
