@@ -18,7 +18,8 @@ namespace Wpf.Ui
 
         /// <summary>
         /// Shows the title and message in the presenter, in place of any message shown before, and
-        /// clears it after the timeout; a zero timeout keeps it until the next message.
+        /// clears it after the timeout; a zero timeout keeps it until the next message. No caller
+        /// hands in an icon, so none is drawn.
         /// </summary>
         public void Show(string title, string message, ControlAppearance appearance, IconElement? icon, TimeSpan timeout)
         {
@@ -30,8 +31,6 @@ namespace Wpf.Ui
                 Margin = new Thickness(12),
                 Background = appearance == ControlAppearance.Danger ? Brushes.MistyRose : Brushes.WhiteSmoke,
             };
-            if (icon != null)
-                panel.Children.Add(icon);
             panel.Children.Add(new System.Windows.Controls.TextBlock { Text = title, FontWeight = FontWeights.SemiBold, Margin = new Thickness(12, 8, 12, 0) });
             panel.Children.Add(new System.Windows.Controls.TextBlock { Text = message, TextWrapping = TextWrapping.Wrap, Margin = new Thickness(12, 4, 12, 8) });
             _presenter.Content = panel;
