@@ -234,16 +234,16 @@ namespace PelraRen.WPF.ViewModels.Pages
         [RelayCommand]
         private void AddUser()
         {
-            AddUserWindowViewMode addUserWindowViewMode = new AddUserWindowViewMode();
-            addUserWindowViewMode.CheckEmailDuplicate = CheckEmailDuplicate;
-            AddUserWindow addUserWindow = new AddUserWindow(addUserWindowViewMode);
+            AddUserWindowViewModel addUserWindowViewModel = new AddUserWindowViewModel();
+            addUserWindowViewModel.CheckEmailDuplicate = CheckEmailDuplicate;
+            AddUserWindow addUserWindow = new AddUserWindow(addUserWindowViewModel);
             addUserWindow.ShowDialog();
 
             // A cancelled or closed dialog leaves the current user and all fields unchanged.
-            if (!addUserWindowViewMode.IsConfirmed)
+            if (!addUserWindowViewModel.IsConfirmed)
                 return;
 
-            CurrentUser = addUserWindowViewMode.NewUser;
+            CurrentUser = addUserWindowViewModel.NewUser;
             // Marked new so the page reloaded for this user starts in edit mode with the add and
             // switch buttons hidden.
             CurrentUser.IsNew = true;

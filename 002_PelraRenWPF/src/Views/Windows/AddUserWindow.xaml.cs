@@ -8,8 +8,8 @@ namespace PelraRen.WPF.Views.Windows
     /// </summary>
     public partial class AddUserWindow : FluentWindow
     {
-        public AddUserWindowViewMode ViewModel { get; set; }
-        public AddUserWindow(AddUserWindowViewMode viewModel)
+        public AddUserWindowViewModel ViewModel { get; set; }
+        public AddUserWindow(AddUserWindowViewModel viewModel)
         {
             ViewModel = viewModel;
             // The window itself is the DataContext, so bindings go through ViewModel.

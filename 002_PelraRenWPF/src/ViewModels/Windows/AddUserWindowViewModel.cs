@@ -8,7 +8,7 @@ using PelraRen.WPF.Services;
 
 namespace PelraRen.WPF.ViewModels.Windows;
 
-public partial class AddUserWindowViewMode : ObservableObject
+public partial class AddUserWindowViewModel : ObservableObject
 {
     public event Action? RequestClose;
     public Func<string, bool> CheckEmailDuplicate { get; set; }
@@ -24,7 +24,7 @@ public partial class AddUserWindowViewMode : ObservableObject
         private set => _user = value;
     }
 
-    public AddUserWindowViewMode()
+    public AddUserWindowViewModel()
     {
         NewUser = new UserData();
     }
