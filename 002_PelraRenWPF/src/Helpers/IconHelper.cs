@@ -6,8 +6,8 @@ namespace PelraRen.WPF.Helpers
         {
             // Lowercases name and state, e.g. GetIcon("Menu_Home", "Selected") gives
             // menu_home_selected.png.
-            string? escapedState = string.IsNullOrWhiteSpace(state) ? "" : $"_{state.ToLower()}";
-            return $"pack://application:,,,/Assets/{iconName.ToLower()}{escapedState}.png";
+            string? stateSuffix = string.IsNullOrWhiteSpace(state) ? "" : $"_{state.ToLower()}";
+            return $"pack://application:,,,/Assets/{iconName.ToLower()}{stateSuffix}.png";
         }
 
         public static string GetMenuIcon(string pageKey, string currentPageKey)

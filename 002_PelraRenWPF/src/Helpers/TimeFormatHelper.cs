@@ -37,11 +37,11 @@ namespace PelraRen.WPF.Helpers
         /// <summary>
         /// 時間格式對應到格式化字串
         /// </summary>
-        /// <param name="dateFormatType">格式</param>
+        /// <param name="timeFormatType">格式</param>
         /// <returns></returns>
-        public static string GetFormatString(int? dateFormatType)
+        public static string GetFormatString(int? timeFormatType)
         {
-            return dateFormatType switch
+            return timeFormatType switch
             {
                 0 => "tt hh:mm",
                 1 => "HH:mm",
@@ -52,11 +52,11 @@ namespace PelraRen.WPF.Helpers
         /// <summary>
         /// 時間格式帶顯示用字串
         /// </summary>
-        /// <param name="dateFormatType">格式</param>
+        /// <param name="timeFormatType">格式</param>
         /// <returns></returns>
-        public static string GetLabel(int? dateFormatType)
+        public static string GetLabel(int? timeFormatType)
         {
-            return dateFormatType switch
+            return timeFormatType switch
             {
                 0 => "12h",
                 1 => "24h",

@@ -57,8 +57,8 @@ namespace PelraRen.WPF.Services.PF200
             UsbDeviceMonitor.OnDeviceInserted = (vid, pid) => {
                 // The inserted VID/PID must match an entry in DeviceList.Usb; unknown devices are
                 // ignored.
-                var getUsbDevice = DeviceList.Usb.FirstOrDefault(d => d.VendorId == vid && d.ProductId == pid);
-                if (getUsbDevice == null)
+                var usbDevice = DeviceList.Usb.FirstOrDefault(d => d.VendorId == vid && d.ProductId == pid);
+                if (usbDevice == null)
                 {
                     return;
                 }
@@ -67,7 +67,7 @@ namespace PelraRen.WPF.Services.PF200
                 // 則可以直接重新執行連線
                 if (_deviceConnect == null && !_deviceConnectInit)
                 {
-                    Connect(getUsbDevice);
+                    Connect(usbDevice);
                 }
                 else
                 {
@@ -87,7 +87,7 @@ namespace PelraRen.WPF.Services.PF200
 
                         if (_deviceConnect == null)
                         {
-                            Connect(getUsbDevice);
+                            Connect(usbDevice);
                             hasConnected = true;
                         }
                     });

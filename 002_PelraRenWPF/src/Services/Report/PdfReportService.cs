@@ -300,10 +300,10 @@ namespace PelraRen.WPF.Services.Report
 
         private static (string, string) ToJsDataPoints(List<PfmData> pfmDataList)
         {
-            var dataStrings = pfmDataList.Select(pfmData => FormattableString.Invariant($"{{ x: \"{pfmData.MeasureDateTime:yyyy-MM-dd}\", y: {pfmData.Pef} }}"));
-            var finalStringsPef = "[" + string.Join(",\n", dataStrings) + "]";
-            var dataStrings2 = pfmDataList.Select(pfmData => FormattableString.Invariant($"{{ x: \"{pfmData.MeasureDateTime:yyyy-MM-dd}\", y: {pfmData.Fev1} }}"));
-            var finalStringsFev1 = "[" + string.Join(",\n", dataStrings2) + "]";
+            var pefPoints = pfmDataList.Select(pfmData => FormattableString.Invariant($"{{ x: \"{pfmData.MeasureDateTime:yyyy-MM-dd}\", y: {pfmData.Pef} }}"));
+            var finalStringsPef = "[" + string.Join(",\n", pefPoints) + "]";
+            var fev1Points = pfmDataList.Select(pfmData => FormattableString.Invariant($"{{ x: \"{pfmData.MeasureDateTime:yyyy-MM-dd}\", y: {pfmData.Fev1} }}"));
+            var finalStringsFev1 = "[" + string.Join(",\n", fev1Points) + "]";
 
             return (finalStringsPef, finalStringsFev1);
         }

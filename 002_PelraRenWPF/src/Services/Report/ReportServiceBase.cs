@@ -16,12 +16,12 @@ namespace PelraRen.WPF.Services.Report
                 Directory.CreateDirectory(dir);
         }
 
-        protected string GenerateCacheFilePath(string cacheDir, string extension)
+        protected string GenerateCacheFilePath(string cacheDir, string pageTag)
         {
             EnsureDirectoryExists(cacheDir);
             // Names use the timestamp to the millisecond plus the page tag, so two calls with the
             // same tag in one millisecond give the same path; page tags differ within one report.
-            string file = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "." + extension + ".cache";
+            string file = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "." + pageTag + ".cache";
             return Path.Combine(cacheDir, file);
         }
     }

@@ -27,7 +27,7 @@ public partial class DataPageViewModel : PageViewModelBase
     #region Observable Property
 
     [ObservableProperty] private string? _buttonDownloadIconEnabled;
-    [ObservableProperty] private string? _buttonTrafficLightSettingsEnabled;
+    [ObservableProperty] private string? _buttonTrafficLightSettingsIconEnabled;
     [ObservableProperty] private string? _currentChartKey;
 
     [ObservableProperty] private bool _buttonChartPefIsEnable;
@@ -144,7 +144,7 @@ public partial class DataPageViewModel : PageViewModelBase
 
     // 초기화 중에는 false로 두어 기간 변경 이벤트를 보내지 않고,
     // 초기화가 끝나면 true로 바꿔 XAML 혹은 ViewModel에서의 변경을 이벤트로 알린다.
-    private bool _suppressEditFlag;
+    private bool _isInitialized;
 
     private bool _noteTextReady;
     private bool _isDeviceConnected;
@@ -175,7 +175,7 @@ public partial class DataPageViewModel : PageViewModelBase
     {
         // Until the constructor finishes InitPage this flag is false, so the initial values from
         // InitTimeRange only set the fields and raise no range or period events.
-        if (!_suppressEditFlag) return;
+        if (!_isInitialized) return;
 
         // The shared DateTimeRange object is changed in place, and the same instance is passed to
         // the handlers.
@@ -185,7 +185,7 @@ public partial class DataPageViewModel : PageViewModelBase
 
     partial void OnDateTimeRangeToChanged(DateTime? oldValue, DateTime? newValue)
     {
-        if (!_suppressEditFlag) return;
+        if (!_isInitialized) return;
 
         DateTimeRange.To = newValue;
         OnDateTimeRangeUpdate?.Invoke(DateTimeRange);
@@ -193,7 +193,7 @@ public partial class DataPageViewModel : PageViewModelBase
 
     partial void OnTimePeriodSelectChanged(SelectOptionModel? oldValue, SelectOptionModel newValue)
     {
-        if (!_suppressEditFlag) return;
+        if (!_isInitialized) return;
 
         // The shared DateTimeRange object is changed in place and then passed to the handlers, so
         // they all see the same instance.
@@ -203,7 +203,7 @@ public partial class DataPageViewModel : PageViewModelBase
 
     partial void OnDatePeriodSelectChanged(SelectOptionModel? oldValue, SelectOptionModel newValue)
     {
-        if (!_suppressEditFlag) return;
+        if (!_isInitialized) return;
 
         DateTimeRange.DatePeriod = newValue.Value;
         OnDatePeriodUpdate?.Invoke(DateTimeRange);
@@ -218,7 +218,7 @@ public partial class DataPageViewModel : PageViewModelBase
     {
         // InitTimeRange assigns the range and period properties, and their change handlers must
         // stay silent while the page is being built.
-        _suppressEditFlag = false;
+        _isInitialized = false;
         
         _isDeviceConnected = isDeviceConnected;
 
@@ -227,7 +227,7 @@ public partial class DataPageViewModel : PageViewModelBase
 
         // Set only after InitPage so that later edits from the view or from code are reported
         // through the range and period events.
-        _suppressEditFlag = true;
+        _isInitialized = true;
     }
 
     #endregion
@@ -246,7 +246,7 @@ public partial class DataPageViewModel : PageViewModelBase
 
         CurrentChartKey = "ChartTable";
         
-        ButtonTrafficLightSettingsEnabled = IconHelper.GetIcon("button_traffic_light_settings", "enabled");
+        ButtonTrafficLightSettingsIconEnabled = IconHelper.GetIcon("button_traffic_light_settings", "enabled");
         ButtonDownloadIconEnabled = IconHelper.GetIcon("button_download", "enabled");
 
         // The chart and report buttons are only switched on, never off, so they keep their default
@@ -474,7 +474,7 @@ public partial class DataPageViewModel : PageViewModelBase
     /// <returns></returns>
     private Axis GetXAxis(DateTime minDate, DateTime maxDate, int textSize = 16)
     {
-        var date = maxDate - minDate;
+        var dateRange = maxDate - minDate;
 
         var xAxis = new Axis
         {
@@ -489,7 +489,7 @@ public partial class DataPageViewModel : PageViewModelBase
                 var daysFromStart = (dateTimeValue.Date - minDate.Date).TotalDays;
 
                 // Display a label only every 2 days
-                if (date.TotalDays > 15 && (int)Math.Round(daysFromStart) % 2 != 0)
+                if (dateRange.TotalDays > 15 && (int)Math.Round(daysFromStart) % 2 != 0)
                     return string.Empty;
 
                 // Format the date

@@ -13,11 +13,11 @@ namespace PelraRen.WPF.ViewModels.Pages
             // The change handlers below act only while this flag is true. Holding it false during
             // InitPage keeps the initial assignments from writing back into DateTimeRange or
             // raising the update events.
-            _suppressEditFlag = false;
+            _isInitialized = false;
             InitPage();
             // From here on, any user edit to the range or period properties is copied into
             // DateTimeRange and announced.
-            _suppressEditFlag = true;
+            _isInitialized = true;
         }
 
         // ------------------------------------------------------------------------------
@@ -89,7 +89,7 @@ namespace PelraRen.WPF.ViewModels.Pages
         /// <summary>
         /// False while InitPage runs and true afterwards. It gates every On…Changed handler.
         /// </summary>
-        private bool _suppressEditFlag;
+        private bool _isInitialized;
 
         #endregion Observables
         // ------------------------------------------------------------------------------
@@ -98,7 +98,7 @@ namespace PelraRen.WPF.ViewModels.Pages
         partial void OnDateTimeRangeFromChanged(DateTime? oldValue, DateTime? newValue)
         {
             // Skips the write-back while the constructor fills in the initial values.
-            if (!_suppressEditFlag) return;
+            if (!_isInitialized) return;
             // Writes into the shared DateTimeRange instance, then passes that same instance to
             // subscribers.
             DateTimeRange.From = newValue;
@@ -106,13 +106,13 @@ namespace PelraRen.WPF.ViewModels.Pages
         }
         partial void OnDateTimeRangeToChanged(DateTime? oldValue, DateTime? newValue)
         {
-            if (!_suppressEditFlag) return;
+            if (!_isInitialized) return;
             DateTimeRange.To = newValue;
             this.OnDateTimeRangeUpdate?.Invoke(this.DateTimeRange);
         }
         partial void OnTimePeriodSelectChanged(SelectOptionModel oldValue, SelectOptionModel newValue)
         {
-            if (!_suppressEditFlag) return;
+            if (!_isInitialized) return;
             // Stores only the option's numeric Value. A null selection would throw here once
             // editing is enabled.
             DateTimeRange.TimePeriod = newValue.Value;
@@ -120,7 +120,7 @@ namespace PelraRen.WPF.ViewModels.Pages
         }
         partial void OnDatePeriodSelectChanged(SelectOptionModel oldValue, SelectOptionModel newValue)
         {
-            if (!_suppressEditFlag) return;
+            if (!_isInitialized) return;
             // Same rule as the time period: only the numeric Value is kept in DateTimeRange.
             DateTimeRange.DatePeriod = newValue.Value;
             this.OnDatePeriodUpdate?.Invoke(this.DateTimeRange);

@@ -122,7 +122,7 @@ namespace PelraRen.WPF.ViewModels.Windows
 
         private PF200Services _pf200;
 
-        private bool _ispf200Connected = false;
+        private bool _isPf200Connected = false;
 
         private UserData _user;
 
@@ -201,7 +201,7 @@ namespace PelraRen.WPF.ViewModels.Windows
                 // the Data page shows.
                 _pfmDataList = GetPfmDataList(_user, _dateTimeRange);
 
-                _dataPageViewModel = new DataPageViewModel(_user, _dateTimeRange, measurementsData, _pfmDataList, _ispf200Connected);
+                _dataPageViewModel = new DataPageViewModel(_user, _dateTimeRange, measurementsData, _pfmDataList, _isPf200Connected);
                 _dataPageViewModel.OnDeletePfm += OnDeletePfm;
                 _dataPageViewModel.OnUpdatePfm += OnUpdatePfm;
                 _dataPageViewModel.OnUpdateBestValue += OnUpdateBestValue;
@@ -1100,13 +1100,13 @@ namespace PelraRen.WPF.ViewModels.Windows
         {
             try
             {
-                PF200Parsing pF200Parsing = new PF200Parsing();
+                PF200Parsing pf200Parsing = new PF200Parsing();
                 Task<Command> task = _pf200.SendCommandAsync(Write.BestValue(currentUser.BestValue));
                 Command command = await task;
                 Task<Command> taskRead = _pf200.SendCommandAsync(Read.BestValue);
                 command = await taskRead;
 
-                int bestValue = pF200Parsing.GetBestValue(command);
+                int bestValue = pf200Parsing.GetBestValue(command);
 
                 if (bestValue == currentUser.BestValue)
                 {
@@ -1239,7 +1239,7 @@ namespace PelraRen.WPF.ViewModels.Windows
 
             ButtonSyncIsEnabled = true;
 
-            _ispf200Connected = true;
+            _isPf200Connected = true;
             DataPageDeviceConnected?.Invoke(true);
         }
 
@@ -1252,7 +1252,7 @@ namespace PelraRen.WPF.ViewModels.Windows
 
             ButtonSyncIsEnabled = false;
 
-            _ispf200Connected = false;
+            _isPf200Connected = false;
             DataPageDeviceConnected?.Invoke(false);
         }
 
