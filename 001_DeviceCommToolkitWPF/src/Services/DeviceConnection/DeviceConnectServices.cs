@@ -38,15 +38,15 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection
             // receives turn into empty arrays.
             switch (_deviceType)
             {
-                case (uint)DeviceType.USB.WBPO32G:
-                case (uint)DeviceType.USB.HT42B564:
-                case (uint)DeviceType.USB.PF200:
-                case (uint)DeviceType.USB.PF200BTC:
-                case (uint)DeviceType.USB.PF200BT:
+                case DeviceType.USB.WBPO32G:
+                case DeviceType.USB.HT42B564:
+                case DeviceType.USB.PF200:
+                case DeviceType.USB.PF200BTC:
+                case DeviceType.USB.PF200BT:
                     _deviceConnect = new USBConnect();
                     break;
 
-                case (uint)DeviceType.BLE.WBPO32G:
+                case DeviceType.BLE.WBPO32G:
                     _deviceConnect = new BLEConnect();
                     break;
 

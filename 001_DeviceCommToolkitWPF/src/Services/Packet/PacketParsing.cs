@@ -56,15 +56,15 @@ namespace DeviceCommToolkit.WPF.Services.Packet
                 // each case mirrors the framing written by Packet.
                 switch (_deviceType)
                 {
-                    case (uint)DeviceType.USB.WBPO32G:               // 0x4010
-                    case (uint)DeviceType.USB.PF200BT:              // 0x4111
+                    case DeviceType.USB.WBPO32G:               // 0x4010
+                    case DeviceType.USB.PF200BT:              // 0x4111
                         transportHead = TransportHeaderLength.USB.WBPO32G;
                         // The second byte carries the full payload length. For example, 00 03 AA
                         // BB CC gives AA BB CC.
                         payloadLength = packetBuffer[1];
                         break;
 
-                    case (uint)DeviceType.USB.HT42B564:               // 0x4020
+                    case DeviceType.USB.HT42B564:               // 0x4020
                         transportHead = TransportHeaderLength.USB.HT42B564;
                         // Only the low nibble is the length, because Packet sets the high nibble
                         // to 0xF. For example, 0xF3 gives 3 bytes, so this format allows at most
@@ -72,19 +72,19 @@ namespace DeviceCommToolkit.WPF.Services.Packet
                         payloadLength = packetBuffer[1] & 0x0F;
                         break;
 
-                    case (uint)DeviceType.USB.PF200:               // 0x4021
+                    case DeviceType.USB.PF200:               // 0x4021
                         transportHead = TransportHeaderLength.USB.PF200;
                         payloadLength = packetBuffer[1] & 0x0F;
                         break;
 
-                    case (uint)DeviceType.USB.PF200BTC:
+                    case DeviceType.USB.PF200BTC:
                         transportHead = TransportHeaderLength.USB.PF200BTC;
                         // A one-byte header that is itself the length. For example, 02 AA BB gives
                         // AA BB.
                         payloadLength = packetBuffer[0];
                         break;
 
-                    case (uint)DeviceType.BLE.WBPO32G:
+                    case DeviceType.BLE.WBPO32G:
                         transportHead = TransportHeaderLength.BLE.WBPO32G;
                         // No framing is used, so the whole buffer is the payload.
                         payloadLength = packetBuffer.Length;
@@ -136,8 +136,8 @@ namespace DeviceCommToolkit.WPF.Services.Packet
 
             switch (_deviceType)
             {
-                case (uint)DeviceType.USB.WBPO32G:    // 0x4010
-                case (uint)DeviceType.USB.PF200BT:   // 0x4111
+                case DeviceType.USB.WBPO32G:    // 0x4010
+                case DeviceType.USB.PF200BT:   // 0x4111
                     temp = new byte[payloadBuffer.Length + 2];
                     temp[0] = 0x00;
                     // The cast keeps only the low 8 bits of the length, so payloads longer than
@@ -147,7 +147,7 @@ namespace DeviceCommToolkit.WPF.Services.Packet
                     packet = temp;
                     break;
 
-                case (uint)DeviceType.USB.HT42B564:    // 0x4020
+                case DeviceType.USB.HT42B564:    // 0x4020
                     temp = new byte[payloadBuffer.Length + 2];
                     temp[0] = 0x00;
                     // The high nibble 0xF marks the length byte. Lengths of 16 or more spill into
@@ -158,7 +158,7 @@ namespace DeviceCommToolkit.WPF.Services.Packet
                     packet = temp;
                     break;
 
-                case (uint)DeviceType.USB.PF200:    // 0x4021
+                case DeviceType.USB.PF200:    // 0x4021
                     temp = new byte[payloadBuffer.Length + 2];
                     temp[0] = 0x00;
                     temp[1] = (byte)((payloadBuffer.Length) | 0xF0);
@@ -166,7 +166,7 @@ namespace DeviceCommToolkit.WPF.Services.Packet
                     packet = temp;
                     break;
 
-                case (uint)DeviceType.USB.PF200BTC:    // 0x4022
+                case DeviceType.USB.PF200BTC:    // 0x4022
                     temp = new byte[payloadBuffer.Length + 1];
                     // A payload of length 256 would be written as 0.
                     temp[0] = (byte)payloadBuffer.Length;
@@ -174,7 +174,7 @@ namespace DeviceCommToolkit.WPF.Services.Packet
                     packet = temp;
                     break;
 
-                case (uint)DeviceType.BLE.WBPO32G:
+                case DeviceType.BLE.WBPO32G:
                     // No copy is made for this type, so the returned packet is the same array as
                     // the input.
                     packet = payloadBuffer;

@@ -16,7 +16,7 @@ namespace PelraRen.WPF.DataAccess.DbModel
         {
             // Empty and whitespace-only keys are rejected, not only null.
             if (string.IsNullOrWhiteSpace(Key))
-                throw new AppException((int)ErrorCode.Config.KeyNull, "Config key is Null");
+                throw new AppException(ErrorCode.Config.KeyNull, "Config key is Null");
         }
     }
 }

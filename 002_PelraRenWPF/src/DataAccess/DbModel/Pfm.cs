@@ -27,7 +27,7 @@ namespace PelraRen.WPF.DataAccess.DbModel
                 // can parse differently on other locales.
                 if (string.IsNullOrWhiteSpace(value)) _measureDate = null;
                 else if (DateTime.TryParse(value, out var dt)) _measureDate = dt;
-                else throw new AppException((int)ErrorCode.Pfm.MeasureDateInvalid, "MeasureDate is Null");
+                else throw new AppException(ErrorCode.Pfm.MeasureDateInvalid, "MeasureDate is Null");
             }
         }
         public DateTime? MeasureDateTime
@@ -53,7 +53,7 @@ namespace PelraRen.WPF.DataAccess.DbModel
         {
             // Only the date is required; PEF and FEV1 may both be null.
             if (!_measureDate.HasValue)
-                throw new AppException((int)ErrorCode.Pfm.MeasureDateNull, "MeasureDate is Null");
+                throw new AppException(ErrorCode.Pfm.MeasureDateNull, "MeasureDate is Null");
         }
     }
 }

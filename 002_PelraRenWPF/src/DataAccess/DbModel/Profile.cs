@@ -70,11 +70,11 @@ namespace PelraRen.WPF.DataAccess.DbModel
         public void Validate()
         {
             if (string.IsNullOrWhiteSpace(Name))
-                throw new AppException((int)ErrorCode.Profile.NameNull, "Name is Null");
+                throw new AppException(ErrorCode.Profile.NameNull, "Name is Null");
             if (string.IsNullOrWhiteSpace(Email))
-                throw new AppException((int)ErrorCode.Profile.EmailNull, "Email is Null");
+                throw new AppException(ErrorCode.Profile.EmailNull, "Email is Null");
             if (!_birthday.HasValue)
-                throw new AppException((int)ErrorCode.Profile.BirthdayNull, "Birthday is Null");
+                throw new AppException(ErrorCode.Profile.BirthdayNull, "Birthday is Null");
         }
     }
 }

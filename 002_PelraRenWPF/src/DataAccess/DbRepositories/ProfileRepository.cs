@@ -68,7 +68,7 @@ namespace PelraRen.WPF.DataAccess.DbRepositories
             }
             catch (SqliteException ex)
             {
-                throw new AppException((int)ErrorCode.Database.Unknown, $"Database error {ex.SqliteErrorCode}", ex);
+                throw new AppException(ErrorCode.Database.Unknown, $"Database error {ex.SqliteErrorCode}", ex);
             }
         }
 
@@ -86,7 +86,7 @@ namespace PelraRen.WPF.DataAccess.DbRepositories
             }
             catch (SqliteException ex)
             {
-                throw new AppException((int)ErrorCode.Database.Unknown, $"Database error {ex.SqliteErrorCode}", ex);
+                throw new AppException(ErrorCode.Database.Unknown, $"Database error {ex.SqliteErrorCode}", ex);
             }
         }
 
@@ -140,7 +140,7 @@ SELECT last_insert_rowid();";
             }
             catch (SqliteException ex)
             {
-                throw new AppException((int)ErrorCode.Database.Unknown, $"Database error {ex.SqliteErrorCode}", ex);
+                throw new AppException(ErrorCode.Database.Unknown, $"Database error {ex.SqliteErrorCode}", ex);
             }
         }
 
@@ -177,7 +177,7 @@ WHERE id = @id";
             }
             catch (SqliteException ex)
             {
-                throw new AppException((int)ErrorCode.Database.Unknown, $"Database error {ex.SqliteErrorCode}", ex);
+                throw new AppException(ErrorCode.Database.Unknown, $"Database error {ex.SqliteErrorCode}", ex);
             }
         }
 
@@ -196,11 +196,11 @@ WHERE id = @id";
                 // the PFM-specific error, other constraint failures fall to Unknown.
                 if (sqlEx.SqliteErrorCode == 19 && sqlEx.Message.Contains("FOREIGN KEY constraint failed"))
                 {
-                    throw new AppException((int)ErrorCode.Profile.DeleteDependency, "Cannot delete profile because related records exist in the PFM table.", sqlEx);
+                    throw new AppException(ErrorCode.Profile.DeleteDependency, "Cannot delete profile because related records exist in the PFM table.", sqlEx);
                 }
                 else
                 {
-                    throw new AppException((int)ErrorCode.Database.Unknown, $"Database error {sqlEx.SqliteErrorCode}", sqlEx);
+                    throw new AppException(ErrorCode.Database.Unknown, $"Database error {sqlEx.SqliteErrorCode}", sqlEx);
                 }
             }
         }

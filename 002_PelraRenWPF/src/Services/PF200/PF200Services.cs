@@ -74,7 +74,6 @@ namespace PelraRen.WPF.Services.PF200
                     // 如果已經有裝置連線，則需要等待斷線清除後，才能重連
                     _ = Task.Run(() => {
                         var start = DateTime.Now;
-                        bool hasConnected = false;
                         while (_deviceConnect != null && (DateTime.Now - start).TotalMilliseconds < 30000)
                         {
                             Thread.Sleep(100);
@@ -88,7 +87,6 @@ namespace PelraRen.WPF.Services.PF200
                         if (_deviceConnect == null)
                         {
                             Connect(usbDevice);
-                            hasConnected = true;
                         }
                     });
                 }

@@ -362,8 +362,7 @@ namespace PelraRen.WPF.Services.Report
         private string BuildChartHtml()
         {
             var chartHtml = LoadHtmlFile("Assets/html/chart.html");
-            var processedHtml = ExtractBlockFromHtml(chartHtml, "Chart");
-            return processedHtml;
+            return ExtractBlockFromHtml(chartHtml, "Chart");
         }
 
         private string BuildChartDataHtml(UserData currentUser, List<PfmData> pfmDataList, string chartType, int chartID)

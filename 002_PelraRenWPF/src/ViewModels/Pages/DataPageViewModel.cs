@@ -476,7 +476,7 @@ public partial class DataPageViewModel : PageViewModelBase
     {
         var dateRange = maxDate - minDate;
 
-        var xAxis = new Axis
+        return new Axis
         {
             Labeler = value =>
             {
@@ -507,8 +507,6 @@ public partial class DataPageViewModel : PageViewModelBase
             MinLimit = minDate.Ticks,
             MaxLimit = maxDate.Ticks
         };
-
-        return xAxis;
     }
 
     /// <summary>
@@ -520,7 +518,7 @@ public partial class DataPageViewModel : PageViewModelBase
     /// <returns></returns>
     private Axis GetYAxis(int minLimit, int maxLimit, int textSize = 20)
     {
-        var yAxis = new Axis
+        return new Axis
         {
             MinLimit = minLimit,
             MaxLimit = maxLimit,
@@ -528,8 +526,6 @@ public partial class DataPageViewModel : PageViewModelBase
             SeparatorsPaint = new SolidColorPaint(SKColors.LightGray) { StrokeThickness = 1 },
             TextSize = textSize
         };
-
-        return yAxis;
     }
 
     /// <summary>

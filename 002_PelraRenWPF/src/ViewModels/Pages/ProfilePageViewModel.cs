@@ -123,18 +123,18 @@ namespace PelraRen.WPF.ViewModels.Pages
             {
                 new SelectOptionModel
                 {
-                    Label = GenderHelper.GetGenderString((int)Gender.Type.Male, false),
-                    Value = (int)Gender.Type.Male
+                    Label = GenderHelper.GetGenderString(Gender.Type.Male, false),
+                    Value = Gender.Type.Male
                 },
                 new SelectOptionModel
                 {
-                    Label = GenderHelper.GetGenderString((int)Gender.Type.Female, false),
-                    Value = (int)Gender.Type.Female
+                    Label = GenderHelper.GetGenderString(Gender.Type.Female, false),
+                    Value = Gender.Type.Female
                 },
                 new SelectOptionModel
                 {
-                    Label = GenderHelper.GetGenderString((int)Gender.Type.Other, false),
-                    Value = (int)Gender.Type.Other
+                    Label = GenderHelper.GetGenderString(Gender.Type.Other, false),
+                    Value = Gender.Type.Other
                 }
             };
         }
@@ -157,15 +157,15 @@ namespace PelraRen.WPF.ViewModels.Pages
             // SwitchExpressionException here. Example: 5 ft 10.4 in shows as 5'10".
             ProfileHeight = user.UnitType switch
             {
-                (int)Unit.Type.Metric => $"{ProfileHeightCm:0.0}",
-                (int)Unit.Type.Imperial => $"{ProfileHeightFtIn.item1}'{ProfileHeightFtIn.item2:0}\"",
+                Unit.Type.Metric => $"{ProfileHeightCm:0.0}",
+                Unit.Type.Imperial => $"{ProfileHeightFtIn.item1}'{ProfileHeightFtIn.item2:0}\"",
             };
             // Weight is shown in the user's own unit, kilograms or pounds, and written back to the
             // matching field on save.
             ProfileWeight = user.UnitType switch
             {
-                (int)Unit.Type.Metric => user.Weight,
-                (int)Unit.Type.Imperial => user.WeightLb,
+                Unit.Type.Metric => user.Weight,
+                Unit.Type.Imperial => user.WeightLb,
             };
             HeightUnit = UnitHelper.GetUnitStringHeight(user.UnitType);
             WeightUnit = UnitHelper.GetUnitStringWeight(user.UnitType);
@@ -195,7 +195,7 @@ namespace PelraRen.WPF.ViewModels.Pages
         private void ProfileHeightLostFocus(UserData user)
         {
             // 英制單位格式驗證（例如：5'10"）
-            if (user.UnitType == (int)Unit.Type.Imperial)
+            if (user.UnitType == Unit.Type.Imperial)
             {
                 // Accepts only whole feet and whole inches such as 5'10"; decimals, spaces or a
                 // missing quote mark fail and the last stored feet and inches are shown again.
@@ -279,7 +279,7 @@ namespace PelraRen.WPF.ViewModels.Pages
 
             switch (CurrentUser.UnitType)
             {
-                case (int)Unit.Type.Metric:
+                case Unit.Type.Metric:
                     {
                         // Unparsable text leaves the stored height unchanged instead of writing
                         // zero.
@@ -291,7 +291,7 @@ namespace PelraRen.WPF.ViewModels.Pages
                         CurrentUser.Weight = ProfileWeight;
                         break;
                     }
-                case (int)Unit.Type.Imperial:
+                case Unit.Type.Imperial:
                     {
                         string pattern = "^(\\d+)'(\\d+)\\\"$";
                         Match match = Regex.Match(ProfileHeight, pattern);

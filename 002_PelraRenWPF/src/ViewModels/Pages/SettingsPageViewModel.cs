@@ -127,8 +127,8 @@ public partial class SettingsPageViewModel : PageViewModelBase
         // Option values are the integer form of RegionType, so they compare directly with the
         // stored Region.
         RegionOptions = new ObservableCollection<SelectOptionModel>(){
-            new() { Label =  LanguageManager.Instance["Region_Other"], Value = (int)Region.Type.Other },
-            new() { Label =  LanguageManager.Instance["Region_USA"], Value = (int)Region.Type.USA },
+            new() { Label =  LanguageManager.Instance["Region_Other"], Value = Region.Type.Other },
+            new() { Label =  LanguageManager.Instance["Region_USA"], Value = Region.Type.USA },
         };
 
         SyncAfterClearOptions = new ObservableCollection<SelectOptionModel>()

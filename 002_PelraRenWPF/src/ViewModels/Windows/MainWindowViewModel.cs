@@ -344,8 +344,7 @@ namespace PelraRen.WPF.ViewModels.Windows
             try
             {
                 PF200Parsing pf200Parsing = new PF200Parsing();
-                Task<Command> taskRTC = _pf200.SendCommandAsync(Read.Clock);
-                Command commandRTC = await taskRTC;
+                Command commandRTC = await _pf200.SendCommandAsync(Read.Clock);
                 DateTime dateTimeNow = DateTime.Now;
 
                 bool syncRTC = false;
@@ -384,18 +383,15 @@ namespace PelraRen.WPF.ViewModels.Windows
                         {
                             // Memory is cleared before the clock is written, so readings stamped
                             // under the wrong clock are discarded rather than imported later.
-                            Task<Command> taskClear = _pf200.SendCommandAsync(Clear.Memory);
-                            Command command = await taskClear;
+                            await _pf200.SendCommandAsync(Clear.Memory);
 
-                            Task<Command> taskClock = _pf200.SendCommandAsync(Write.Clock(DateTime.Now));
-                            await taskClock;
+                            await _pf200.SendCommandAsync(Write.Clock(DateTime.Now));
                             break;
                         }
 
                         case 2:
                         {
-                            Task<Command> taskClock = _pf200.SendCommandAsync(Write.Clock(DateTime.Now));
-                            await taskClock;
+                            await _pf200.SendCommandAsync(Write.Clock(DateTime.Now));
                             break;
                         }
                     }
@@ -413,8 +409,7 @@ namespace PelraRen.WPF.ViewModels.Windows
 
                         if (_pf200 != null)
                         {
-                            Task<Command> task = _pf200.SendCommandAsync(Read.Memory, commandTimeoutMs: 15000);
-                            Command command = await task;
+                            Command command = await _pf200.SendCommandAsync(Read.Memory, commandTimeoutMs: 15000);
 
                             // Any reply code other than 47 is treated as "no data". The catch
                             // below turns code 52101 into the no-data dialog.
@@ -428,8 +423,7 @@ namespace PelraRen.WPF.ViewModels.Windows
                             // The stored best value is captured before anything changes, and the
                             // comparison below uses it.
                             int bestValue = _user.BestValue;
-                            Task<Command> taskBestValue = _pf200.SendCommandAsync(Read.BestValue);
-                            command = await taskBestValue;
+                            command = await _pf200.SendCommandAsync(Read.BestValue);
                             pf200Parsing.GetBestValue(command);
 
                             // Max throws on an empty record array. The general catch then swallows
@@ -458,8 +452,7 @@ namespace PelraRen.WPF.ViewModels.Windows
                             {
                                 // When no reading beats the stored value, that value is written
                                 // back to the meter, so the device matches the profile.
-                                Task<Command> taskResetBestValue = _pf200.SendCommandAsync(Write.BestValue(bestValue));
-                                await taskResetBestValue;
+                                await _pf200.SendCommandAsync(Write.BestValue(bestValue));
                             }
 
                             bool allStored = true;
@@ -483,8 +476,7 @@ namespace PelraRen.WPF.ViewModels.Windows
                             // in the database, and only when the user setting asks for it.
                             if (DbConfig.SyncAfterClear == 1 && allStored)
                             {
-                                Task<Command> taskClear = _pf200.SendCommandAsync(Clear.Memory);
-                                Command command1 = await taskClear;
+                                await _pf200.SendCommandAsync(Clear.Memory);
                             }
 
                             await Task.Delay(50);
@@ -1101,10 +1093,8 @@ namespace PelraRen.WPF.ViewModels.Windows
             try
             {
                 PF200Parsing pf200Parsing = new PF200Parsing();
-                Task<Command> task = _pf200.SendCommandAsync(Write.BestValue(currentUser.BestValue));
-                Command command = await task;
-                Task<Command> taskRead = _pf200.SendCommandAsync(Read.BestValue);
-                command = await taskRead;
+                await _pf200.SendCommandAsync(Write.BestValue(currentUser.BestValue));
+                Command command = await _pf200.SendCommandAsync(Read.BestValue);
 
                 int bestValue = pf200Parsing.GetBestValue(command);
 
@@ -1162,9 +1152,7 @@ namespace PelraRen.WPF.ViewModels.Windows
                     }
                 )?.ToList() ?? new List<Pfm>();
 
-            List<PfmData> pfmDataList = PfmData.FromPFMList(records);
-
-            return pfmDataList;
+            return PfmData.FromPFMList(records);
         }
 
         /// <summary>
@@ -1174,15 +1162,13 @@ namespace PelraRen.WPF.ViewModels.Windows
         /// </summary>
         public static DateTimeRangeData GetDateTimeRange(List<PfmData> pfmDataList)
         {
-            DateTimeRangeData dateTimeRangeData = new DateTimeRangeData()
+            return new DateTimeRangeData()
             {
                 From = pfmDataList.Count == 0 ? DateTime.Now : pfmDataList.Min(pfmData => pfmData.MeasureDateTime),
                 To = pfmDataList.Count == 0 ? DateTime.Now : pfmDataList.Max(pfmData => pfmData.MeasureDateTime),
                 TimePeriod = 0,
                 DatePeriod = 0,
             };
-
-            return dateTimeRangeData;
         }
 
         public static MeasurementsData GetMeasurementsData(UserData currentUser, DateTimeRangeData dateTimeRangeData)

@@ -133,9 +133,8 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                 OnConnectInvoke(false);
                 return false;
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                Exception ex = e;
                 Debug.WriteLine($"[Exception] {nameof(BLEConnect)}.{nameof(Connect)}, Message: {ex.Message}");
                 _device?.Dispose();
                 _device = null;
@@ -186,9 +185,8 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                 OnDisconnectInvoke(true);
                 return true;
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                Exception ex = e;
                 Debug.WriteLine($"[Exception] {nameof(BLEConnect)}.{nameof(Disconnect)}, Message: {ex.Message}");
                 // A device gone out of range still has its handle released, so it can be
                 // connected again.
@@ -252,9 +250,8 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                 // When pairing is not possible, the current paired state is returned as it stands.
                 return deviceInfo.Pairing.IsPaired;
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                Exception ex = e;
                 Debug.WriteLine($"[Exception] {nameof(BLEConnect)}.{nameof(Pair)}, Message: {ex.Message}");
                 // The exception is rethrown so Connect's general handler reports the connection as
                 // failed.
@@ -296,9 +293,8 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                 }
 
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                Exception ex = e;
                 Debug.WriteLine($"[Exception] {nameof(BLEConnect)}.{nameof(Send)}, Message: {ex.Message}");
                 OnErrorInvoke(123020);
             }
@@ -315,9 +311,8 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                 Read(buffer);
                 
             }
-            catch (Exception e)
+            catch (Exception ex)
             {
-                Exception ex = e;
                 Debug.WriteLine($"[Exception] {nameof(BLEConnect)}.{nameof(NotifyValueChanged)}, Message {ex.Message}");
             }
         }
