@@ -1,3 +1,4 @@
+using DeviceCommToolkit.WPF.Exceptions;
 using DeviceCommToolkit.WPF.Models;
 using DeviceCommToolkit.WPF.Services.Packet;
 using System;
@@ -325,7 +326,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection
             // Runs on a thread-pool thread of System.Timers.Timer, not the UI thread, so OnError
             // handlers that touch the UI must marshal themselves. A timeout is reported only as
             // error code 101006.
-            OnErrorInvoke(101006);
+            OnErrorInvoke(ErrorCode.General.ConnectTimeout);
         }
 
 

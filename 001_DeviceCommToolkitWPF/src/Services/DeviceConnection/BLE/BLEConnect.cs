@@ -41,7 +41,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
 
                 // Connect refuses to run while a device is held; Disconnect must clear _device
                 // first.
-                if (_device != null) throw new ConnectionException(101004, "BLEConnect.Connect, `_device` is not null, Please disconnect first");
+                if (_device != null) throw new ConnectionException(ErrorCode.General.AlreadyConnected, "BLEConnect.Connect, `_device` is not null, Please disconnect first");
 
                 _connectInfo = connectInfo;
                 _packetParsing = new PacketParsing(_connectInfo!.DeviceType);
@@ -54,11 +54,11 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                 TimerStart();
                 OnScanInvoke(false);
 
-                if (bleDeviceInfo == null) throw new ConnectionException(122002, "BLEConnect.Connect, No device selected");
+                if (bleDeviceInfo == null) throw new ConnectionException(ErrorCode.BLE.NoDeviceSelected, "BLEConnect.Connect, No device selected");
                 
                 Debug.WriteLine($"[Log] {nameof(BLEConnect)}.{nameof(Connect)}, Device: {bleDeviceInfo.Id}");
                 _device = await BluetoothLEDevice.FromIdAsync(bleDeviceInfo.Id);
-                if (_device == null) throw new ConnectionException(121001, "BLEConnect.Connect, Device not found");
+                if (_device == null) throw new ConnectionException(ErrorCode.BLE.DeviceNotFound, "BLEConnect.Connect, Device not found");
 
                 if (!_device.DeviceInformation.Pairing.IsPaired)
                 {
@@ -77,7 +77,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                 // Uncached forces a fresh read from the device instead of the service list the
                 // system kept from an earlier session.
                 var servicesResult = await _device.GetGattServicesAsync(BluetoothCacheMode.Uncached);
-                if (servicesResult.Status != GattCommunicationStatus.Success) throw new ConnectionException(121040, "BLEConnect.Connect, Failed to get gatt services");
+                if (servicesResult.Status != GattCommunicationStatus.Success) throw new ConnectionException(ErrorCode.BLE.GattServiceNotFound, "BLEConnect.Connect, Failed to get gatt services");
 
                 // Leftover entries from an earlier connection are dropped so a stale Write
                 // characteristic cannot satisfy the check below.
@@ -85,7 +85,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
 
                 // Characteristics are looked up only for this device type; for other types the
                 // method reports success with no characteristics registered.
-                if (_connectInfo!.DeviceType == 32784u)
+                if (_connectInfo!.DeviceType == DeviceType.BLE.WBPO32G)
                 {
                     foreach (var service in servicesResult.Services)
                     {
@@ -113,7 +113,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
 
                     // Only the Write characteristic is required; a missing Notify characteristic
                     // still counts as connected, but nothing will be received.
-                    if (_characteristics.GetValueOrDefault(GattType.WBPO32G.Characteristic.Write) == null) throw new ConnectionException(121040, "BLEConnect.Connect, Failed to get gatt services");
+                    if (_characteristics.GetValueOrDefault(GattType.WBPO32G.Characteristic.Write) == null) throw new ConnectionException(ErrorCode.BLE.GattServiceNotFound, "BLEConnect.Connect, Failed to get gatt services");
 
                 }
 
@@ -127,7 +127,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
             {
                 // A device opened here is released, so a later Connect is not refused with 101004;
                 // on 101004 itself the held device belongs to the live connection and stays.
-                if (e.ErrorCode != 101004) { _device?.Dispose(); _device = null; }
+                if (e.ErrorCode != ErrorCode.General.AlreadyConnected) { _device?.Dispose(); _device = null; }
                 OnErrorInvoke(e.ErrorCode);
                 TimerStop();
                 OnConnectInvoke(false);
@@ -150,9 +150,9 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
             {
                 Debug.WriteLine($"[Log] BLEConnect.Disconnect, Disconnecting");
 
-                if (_device == null) throw new ConnectionException(101005, "BLEConnect.Disconnect, `_device` is null");
+                if (_device == null) throw new ConnectionException(ErrorCode.General.NotConnected, "BLEConnect.Disconnect, `_device` is null");
 
-                if (_connectInfo!.DeviceType == 32784u)
+                if (_connectInfo!.DeviceType == DeviceType.BLE.WBPO32G)
                 {
                     if (_characteristics.GetValueOrDefault(GattType.WBPO32G.Characteristic.Notify) != null)
                     {
@@ -284,7 +284,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                     // The next chunk is written only after this write-with-response completes, so
                     // chunks reach the device in order.
                     GattCommunicationStatus status = await _characteristics[GattType.WBPO32G.Characteristic.Write]!.WriteValueAsync(packet.AsBuffer(), GattWriteOption.WriteWithResponse);
-                    if (status != GattCommunicationStatus.Success) throw new CommunicationException(123020, $"BLEConnect.Send, Write status {status}");
+                    if (status != GattCommunicationStatus.Success) throw new CommunicationException(ErrorCode.BLE.WriteFailed, $"BLEConnect.Send, Write status {status}");
 
                     offset += count;
 
@@ -296,7 +296,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
             catch (Exception ex)
             {
                 Debug.WriteLine($"[Exception] {nameof(BLEConnect)}.{nameof(Send)}, Message: {ex.Message}");
-                OnErrorInvoke(123020);
+                OnErrorInvoke(ErrorCode.BLE.WriteFailed);
             }
         }
 
