@@ -48,7 +48,7 @@ namespace PelraRen.WPF.DataAccess
                 // this failed handle.
                 conn.Dispose();
                 SqliteConnection.ClearAllPools();
-                throw new AppException(40099, "Failed to open database.");
+                throw new AppException(ErrorCode.Database.Unknown, "Failed to open database.");
             }
         }
 

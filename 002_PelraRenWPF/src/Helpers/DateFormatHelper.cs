@@ -1,3 +1,5 @@
+using PelraRen.WPF.Commons;
+
 namespace PelraRen.WPF.Helpers
 {
     public static class DateFormatHelper
@@ -12,8 +14,8 @@ namespace PelraRen.WPF.Helpers
         {
             return region switch
             {
-                0 => 2,
-                1 => 0,
+                Region.Type.Other => DateFormat.Type.DotDMY,
+                Region.Type.USA => DateFormat.Type.SlashYMD,
                 _ => throw new ArgumentOutOfRangeException(nameof(region), region, null),
             };
         }
@@ -28,8 +30,8 @@ namespace PelraRen.WPF.Helpers
             // Unit setting 0 picks dd.MM.yyyy and 1 picks yyyy/MM/dd; any other value throws.
             return unit switch
             {
-                0 => 2,
-                1 => 0,
+                Unit.Type.Metric => DateFormat.Type.DotDMY,
+                Unit.Type.Imperial => DateFormat.Type.SlashYMD,
                 _ => throw new ArgumentOutOfRangeException(nameof(unit), unit, null),
             };
         }
@@ -44,10 +46,10 @@ namespace PelraRen.WPF.Helpers
             // Unknown or null format types use yyyy/MM/dd.
             string result = dateFormatType switch
             {
-                0 => "yyyy/MM/dd",
-                1 => "MM/dd/yyyy",
-                2 => "dd.MM.yyyy",
-                3 => "yyyy.MM.dd",
+                DateFormat.Type.SlashYMD => "yyyy/MM/dd",
+                DateFormat.Type.SlashMDY => "MM/dd/yyyy",
+                DateFormat.Type.DotDMY => "dd.MM.yyyy",
+                DateFormat.Type.DotYMD => "yyyy.MM.dd",
                 _ => "yyyy/MM/dd",
             };
 
@@ -65,10 +67,10 @@ namespace PelraRen.WPF.Helpers
         {
             return dateFormatType switch
             {
-                0 => "YYYY/MM/DD",
-                1 => "MM/DD/YYYY",
-                2 => "DD.MM.YYYY",
-                3 => "YYYY.MM.DD",
+                DateFormat.Type.SlashYMD => "YYYY/MM/DD",
+                DateFormat.Type.SlashMDY => "MM/DD/YYYY",
+                DateFormat.Type.DotDMY => "DD.MM.YYYY",
+                DateFormat.Type.DotYMD => "YYYY.MM.DD",
                 _ => "YYYY/MM/DD",
             };
         }

@@ -1,3 +1,4 @@
+using PelraRen.WPF.Commons;
 using PelraRen.WPF.Services;
 
 namespace PelraRen.WPF.Helpers
@@ -15,9 +16,9 @@ namespace PelraRen.WPF.Helpers
             {
                 result = genderType switch
                 {
-                    0 => LanguageManager.Instance["OverviewController_User_Gender_Male"],
-                    1 => LanguageManager.Instance["OverviewController_User_Gender_Female"],
-                    2 => LanguageManager.Instance["OverviewController_User_Gender_Other"],
+                    Gender.Type.Male => LanguageManager.Instance["OverviewController_User_Gender_Male"],
+                    Gender.Type.Female => LanguageManager.Instance["OverviewController_User_Gender_Female"],
+                    Gender.Type.Other => LanguageManager.Instance["OverviewController_User_Gender_Other"],
                     _ => LanguageManager.Instance["OverviewController_User_Gender_Other"],
                 };
             }
@@ -25,9 +26,9 @@ namespace PelraRen.WPF.Helpers
             {
                 result = genderType switch
                 {
-                    0 => "Male",
-                    1 => "Female",
-                    2 => "Other",
+                    Gender.Type.Male => "Male",
+                    Gender.Type.Female => "Female",
+                    Gender.Type.Other => "Other",
                     _ => "Other",
                 };
             }

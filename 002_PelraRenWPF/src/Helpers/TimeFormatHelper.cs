@@ -1,3 +1,5 @@
+using PelraRen.WPF.Commons;
+
 namespace PelraRen.WPF.Helpers
 {
     public static class TimeFormatHelper
@@ -12,8 +14,8 @@ namespace PelraRen.WPF.Helpers
         {
             return region switch
             {
-                0 => 1,
-                1 => 0,
+                Region.Type.Other => TimeFormat.Type.H24,
+                Region.Type.USA => TimeFormat.Type.H12,
                 _ => throw new ArgumentOutOfRangeException(nameof(region), region, null),
             };
         }
@@ -28,8 +30,8 @@ namespace PelraRen.WPF.Helpers
             // Unit setting 0 picks 24 hours and 1 picks 12 hours; any other value throws.
             return unit switch
             {
-                0 => 1,
-                1 => 0,
+                Unit.Type.Metric => TimeFormat.Type.H24,
+                Unit.Type.Imperial => TimeFormat.Type.H12,
                 _ => throw new ArgumentOutOfRangeException(nameof(unit), unit, null),
             };
         }
@@ -43,8 +45,8 @@ namespace PelraRen.WPF.Helpers
         {
             return timeFormatType switch
             {
-                0 => "tt hh:mm",
-                1 => "HH:mm",
+                TimeFormat.Type.H12 => "tt hh:mm",
+                TimeFormat.Type.H24 => "HH:mm",
                 _ => "HH:mm",
             };
         }
@@ -58,8 +60,8 @@ namespace PelraRen.WPF.Helpers
         {
             return timeFormatType switch
             {
-                0 => "12h",
-                1 => "24h",
+                TimeFormat.Type.H12 => "12h",
+                TimeFormat.Type.H24 => "24h",
                 _ => "24h",
             };
         }

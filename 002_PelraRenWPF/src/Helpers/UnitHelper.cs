@@ -1,3 +1,4 @@
+using PelraRen.WPF.Commons;
 using PelraRen.WPF.Services;
 
 namespace PelraRen.WPF.Helpers
@@ -13,8 +14,8 @@ namespace PelraRen.WPF.Helpers
         /// </summary>
         public static int GetUnitTypeByRegion(int region) => region switch
         {
-            0 => 0,
-            1 => 1
+            Region.Type.Other => Unit.Type.Metric,
+            Region.Type.USA => Unit.Type.Imperial
         };
 
         /// <summary>
@@ -25,8 +26,8 @@ namespace PelraRen.WPF.Helpers
             // Any code other than 0 or 1 shows the metric label rather than throwing an exception.
             return unitType switch
             {
-                0 => LanguageManager.Instance["SettingsController_Metric_Unit"],
-                1 => LanguageManager.Instance["SettingsController_Imperial_Unit"],
+                Unit.Type.Metric => LanguageManager.Instance["SettingsController_Metric_Unit"],
+                Unit.Type.Imperial => LanguageManager.Instance["SettingsController_Imperial_Unit"],
                 _ => LanguageManager.Instance["SettingsController_Metric_Unit"]
             };
         }
@@ -38,8 +39,8 @@ namespace PelraRen.WPF.Helpers
         {
             return unitType switch
             {
-                0 => LanguageManager.Instance["ProfileController_HeightUnit_Centimeter"],
-                1 => LanguageManager.Instance["ProfileController_HeightUnit_Inches"],
+                Unit.Type.Metric => LanguageManager.Instance["ProfileController_HeightUnit_Centimeter"],
+                Unit.Type.Imperial => LanguageManager.Instance["ProfileController_HeightUnit_Inches"],
                 _ => LanguageManager.Instance["ProfileController_HeightUnit_Centimeter"]
             };
         }
@@ -51,8 +52,8 @@ namespace PelraRen.WPF.Helpers
         {
             return unitType switch
             {
-                0 => LanguageManager.Instance["ProfileController_WeightUnit_Kilogram"],
-                1 => LanguageManager.Instance["ProfileController_WeightUnit_Pound"],
+                Unit.Type.Metric => LanguageManager.Instance["ProfileController_WeightUnit_Kilogram"],
+                Unit.Type.Imperial => LanguageManager.Instance["ProfileController_WeightUnit_Pound"],
                 _ => LanguageManager.Instance["ProfileController_WeightUnit_Kilogram"]
             };
         }

@@ -1,3 +1,4 @@
+using PelraRen.WPF.Commons;
 using PelraRen.WPF.Models.Shared;
 using PelraRen.WPF.Services;
 
@@ -23,18 +24,18 @@ namespace PelraRen.WPF.Models.UI
             To = dateTimeRangeData.To;
 
             TimePeriodOptionList = [
-                new SelectOptionModel { Label = LanguageManager.Instance["OverviewController_AllDay"], Value = 0 },
-                new SelectOptionModel { Label = LanguageManager.Instance["OverviewController_AM"], Value = 1 },
-                new SelectOptionModel { Label = LanguageManager.Instance["OverviewController_PM"], Value = 2 },
+                new SelectOptionModel { Label = LanguageManager.Instance["OverviewController_AllDay"], Value = TimePeriod.Type.FullDay },
+                new SelectOptionModel { Label = LanguageManager.Instance["OverviewController_AM"], Value = TimePeriod.Type.AM },
+                new SelectOptionModel { Label = LanguageManager.Instance["OverviewController_PM"], Value = TimePeriod.Type.PM },
             ];
 
             // The -1 option with an empty label stands for a range picked by From and To rather
             // than a preset span.
             DatePeriodOptionList = [
-                new SelectOptionModel { Label = LanguageManager.Instance[""], Value = -1 },
-                new SelectOptionModel { Label = LanguageManager.Instance["OverviewController_ALL"], Value = 0 },
-                new SelectOptionModel { Label = LanguageManager.Instance["OverviewController_SevenDay"], Value = 7 },
-                new SelectOptionModel { Label = LanguageManager.Instance["OverviewController_ThirtyDay"], Value = 30 },
+                new SelectOptionModel { Label = LanguageManager.Instance[""], Value = DatePeriod.Type.None },
+                new SelectOptionModel { Label = LanguageManager.Instance["OverviewController_ALL"], Value = DatePeriod.Type.All },
+                new SelectOptionModel { Label = LanguageManager.Instance["OverviewController_SevenDay"], Value = DatePeriod.Type.SevenDays },
+                new SelectOptionModel { Label = LanguageManager.Instance["OverviewController_ThirtyDay"], Value = DatePeriod.Type.ThirtyDays },
             ];
 
             // If the stored value is not among the options, the selection is null despite the

@@ -266,12 +266,12 @@ namespace PelraRen.WPF.Services.PF200
         {
             if (_deviceConnect == null || _commandParsing == null)
             {
-                throw new AppException(50099, "Device not connected");
+                throw new AppException(ErrorCode.PF200.Unknown, "Device not connected");
             }
 
             if (_isAsyncWorking)
             {
-                throw new AppException(50007, "Async command already in progress");
+                throw new AppException(ErrorCode.PF200.Locked, "Async command already in progress");
             }
 
             // The flag is cleared only in Cleanup, so every exit path must run Cleanup or later
@@ -290,13 +290,13 @@ namespace PelraRen.WPF.Services.PF200
 
             responseTimer.Elapsed += (s, e) => {
                 Cleanup();
-                tcs.TrySetException(new AppException(52109, "Device response timeout"));
+                tcs.TrySetException(new AppException(ErrorCode.PF200.ReadTimeout, "Device response timeout"));
                 return;
             };
 
             readTimer.Elapsed += (s, e) => {
                 Cleanup();
-                tcs.TrySetException(new AppException(52101, "No data received for 1 second"));
+                tcs.TrySetException(new AppException(ErrorCode.PF200.ReadNull, "No data received for 1 second"));
                 return;
             };
 
@@ -356,7 +356,7 @@ namespace PelraRen.WPF.Services.PF200
                 Cleanup();
 
                 // 包成 AppException
-                throw new AppException(50099, "Unknown error in SendCommandAsync", ex);
+                throw new AppException(ErrorCode.PF200.Unknown, "Unknown error in SendCommandAsync", ex);
             }
         }
     }

@@ -3,6 +3,7 @@ using System.Linq;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.Collections.ObjectModel;
+using PelraRen.WPF.Commons;
 using PelraRen.WPF.Config;
 using PelraRen.WPF.Models.UI;
 using PelraRen.WPF.Services;
@@ -24,8 +25,8 @@ namespace PelraRen.WPF.ViewModels.Pages
             // and passed on unchanged to OnInitialize.
             UnitOptions = new ObservableCollection<SelectOptionModel>()
             {
-                new SelectOptionModel() { Label = LanguageManager.Instance["SettingsController_Metric_Unit"], Value = 0 },
-                new SelectOptionModel() { Label = LanguageManager.Instance["SettingsController_Imperial_Unit"], Value = 1 }
+                new SelectOptionModel() { Label = LanguageManager.Instance["SettingsController_Metric_Unit"], Value = Unit.Type.Metric },
+                new SelectOptionModel() { Label = LanguageManager.Instance["SettingsController_Imperial_Unit"], Value = Unit.Type.Imperial }
             };
             // Picks the option whose Value equals the stored unit. If the stored unit is neither 0
             // nor 1, no option matches and UnitSelected stays null.

@@ -105,24 +105,24 @@ public partial class SettingsPageViewModel : PageViewModelBase
         // Init SettingsModels
         DateFormatOptions = new ObservableCollection<SelectOptionModel>()
         {
-            new() {Label = DateFormatHelper.GetLabel(0), Value = 0},
-            new() {Label = DateFormatHelper.GetLabel(1), Value = 1 },
-            new() {Label = DateFormatHelper.GetLabel(2), Value = 2 },
-            new() {Label = DateFormatHelper.GetLabel(3), Value = 3 },
+            new() {Label = DateFormatHelper.GetLabel(DateFormat.Type.SlashYMD), Value = DateFormat.Type.SlashYMD},
+            new() {Label = DateFormatHelper.GetLabel(DateFormat.Type.SlashMDY), Value = DateFormat.Type.SlashMDY },
+            new() {Label = DateFormatHelper.GetLabel(DateFormat.Type.DotDMY), Value = DateFormat.Type.DotDMY },
+            new() {Label = DateFormatHelper.GetLabel(DateFormat.Type.DotYMD), Value = DateFormat.Type.DotYMD },
         };
 
         // Value 1 is listed before 0 here, so display order differs from value order. Selection
         // matches on Value, not on position.
         TimeFormatOptions = new ObservableCollection<SelectOptionModel>()
         {
-            new() {Label = TimeFormatHelper.GetLabel(1), Value = 1 },
-            new() {Label = TimeFormatHelper.GetLabel(0), Value = 0 },
+            new() {Label = TimeFormatHelper.GetLabel(TimeFormat.Type.H24), Value = TimeFormat.Type.H24 },
+            new() {Label = TimeFormatHelper.GetLabel(TimeFormat.Type.H12), Value = TimeFormat.Type.H12 },
         };
 
         UnitOptions = new ObservableCollection<SelectOptionModel>()
         {
-            new() { Label = UnitHelper.GetUnitString(0), Value = 0 },
-            new() { Label = UnitHelper.GetUnitString(1), Value = 1 },
+            new() { Label = UnitHelper.GetUnitString(Unit.Type.Metric), Value = Unit.Type.Metric },
+            new() { Label = UnitHelper.GetUnitString(Unit.Type.Imperial), Value = Unit.Type.Imperial },
         };
         // Option values are the integer form of RegionType, so they compare directly with the
         // stored Region.
@@ -133,8 +133,8 @@ public partial class SettingsPageViewModel : PageViewModelBase
 
         SyncAfterClearOptions = new ObservableCollection<SelectOptionModel>()
         {
-            new () { Label= "Delete data after sync", Value=1},
-            new() {Label= "Do not delete data after sync", Value=0}
+            new () { Label= "Delete data after sync", Value=SyncAfterClear.Type.Clear},
+            new() {Label= "Do not delete data after sync", Value=SyncAfterClear.Type.NoClear}
         };
     }
 

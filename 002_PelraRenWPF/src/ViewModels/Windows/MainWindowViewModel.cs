@@ -255,7 +255,7 @@ namespace PelraRen.WPF.ViewModels.Windows
             {
                 int response = await ShowDialogAsync(LanguageManager.Instance["Dialog_Update_AlertMessage"].Replace("[:VER]", args.CurrentVersion), new string[] { LanguageManager.Instance["Dialog_Yes"] }, "", LanguageManager.Instance["Dialog_No"], false);
 
-                if (response == 1)
+                if (response == ShowDialog.Type.Button.Primary)
                 {
                     try
                     {
@@ -320,7 +320,7 @@ namespace PelraRen.WPF.ViewModels.Windows
 
                 // A missing guide is raised as an AppException so it goes through the same
                 // handling as other app errors, as does a failure to open it.
-                throw new AppException(66002, "Quick Guide PDF not found");
+                throw new AppException(ErrorCode.Pdf.FileNotFound, "Quick Guide PDF not found");
             }
             catch (AppException ex)
             {
@@ -357,7 +357,7 @@ namespace PelraRen.WPF.ViewModels.Windows
                     // A parsing error with code 501002 is treated as an unusable clock, which also
                     // requires a sync. Other parsing errors leave syncRTC false, and the download
                     // goes ahead.
-                    if (ex.ErrorCode == 501002) syncRTC = true;
+                    if (ex.ErrorCode == VallerixCommand.Core.Exceptions.ParsingException.InvalidClock) syncRTC = true;
                 }
 
                 if (syncRTC == true)
@@ -376,10 +376,10 @@ namespace PelraRen.WPF.ViewModels.Windows
                     // clock.
                     switch (response)
                     {
-                        case 0:
+                        case SyncDateTime.Type.No:
                             break;
 
-                        case 1:
+                        case SyncDateTime.Type.SyncDateTimeClear:
                         {
                             // Memory is cleared before the clock is written, so readings stamped
                             // under the wrong clock are discarded rather than imported later.
@@ -389,7 +389,7 @@ namespace PelraRen.WPF.ViewModels.Windows
                             break;
                         }
 
-                        case 2:
+                        case SyncDateTime.Type.SyncDateTimeOnly:
                         {
                             await _pf200.SendCommandAsync(Write.Clock(DateTime.Now));
                             break;
@@ -415,7 +415,7 @@ namespace PelraRen.WPF.ViewModels.Windows
                             // below turns code 52101 into the no-data dialog.
                             if (command.CommandCode != 47)
                             {
-                                throw new AppException(52101, "No data read from PF200");
+                                throw new AppException(ErrorCode.PF200.ReadNull, "No data read from PF200");
                             }
 
                             Record[] records = pf200Parsing.GetRecords(command);
@@ -434,7 +434,7 @@ namespace PelraRen.WPF.ViewModels.Windows
                                 // With BestValueType 0 the best value follows the measurements,
                                 // and a higher reading replaces it without asking. Any other type
                                 // means the user set a target, so they are asked first.
-                                if (_user.BestValueType == 0)
+                                if (_user.BestValueType == BestValue.Type.Measure)
                                 {
                                     await UpdateBestValueMeasure(maxPefValue);
                                 }
@@ -442,7 +442,7 @@ namespace PelraRen.WPF.ViewModels.Windows
                                 {
                                     int response = await ShowDialogAsync(LanguageManager.Instance["ViewController_AlertMessage_PFMAsk"].Replace("[:BV]", maxPefValue.ToString()), new string[] { LanguageManager.Instance["Dialog_Yes"] }, "", LanguageManager.Instance["Dialog_No"], false);
 
-                                    if (response == 1)
+                                    if (response == ShowDialog.Type.Button.Primary)
                                     {
                                         await UpdateBestValueMeasure(maxPefValue);
                                     }
@@ -474,7 +474,7 @@ namespace PelraRen.WPF.ViewModels.Windows
 
                             // The meter memory is cleared only after every record has been stored
                             // in the database, and only when the user setting asks for it.
-                            if (DbConfig.SyncAfterClear == 1 && allStored)
+                            if (DbConfig.SyncAfterClear == SyncAfterClear.Type.Clear && allStored)
                             {
                                 await _pf200.SendCommandAsync(Clear.Memory);
                             }
@@ -497,11 +497,11 @@ namespace PelraRen.WPF.ViewModels.Windows
 
                 switch (ex.ErrorCode)
                 {
-                    case 52101:
+                    case ErrorCode.PF200.ReadNull:
                         await ShowDialogAsync(LanguageManager.Instance["ViewController_AlertMessage_NoData"], new string[] { "" }, "", "OK", false);
                         break;
 
-                    case 52109:
+                    case ErrorCode.PF200.ReadTimeout:
                         break;
                 }
             }
@@ -623,7 +623,7 @@ namespace PelraRen.WPF.ViewModels.Windows
 
             // -1 marks the range as custom, so no preset period stays selected after a manual date
             // change.
-            _dateTimeRange.DatePeriod = -1;
+            _dateTimeRange.DatePeriod = DatePeriod.Type.None;
             RefreshPage();
         }
 
@@ -639,8 +639,8 @@ namespace PelraRen.WPF.ViewModels.Windows
 
             switch (dateTimeRangeData.DatePeriod)
             {
-                case 7:
-                case 30:
+                case DatePeriod.Type.SevenDays:
+                case DatePeriod.Type.ThirtyDays:
                     // The window includes today. For example, with a period of 7 on 10 March, From
                     // is 4 March 00:00 and To is 10 March 23:59:59.9999999, which is seven whole
                     // days.
@@ -679,12 +679,12 @@ namespace PelraRen.WPF.ViewModels.Windows
         {
             int response = await ShowDialogAsync(LanguageManager.Instance["ProfileController_AlertMessage_AskSaveUser"].Replace("[:EM]", currentUser.Email), new string[] { LanguageManager.Instance["Dialog_Yes"] }, "", LanguageManager.Instance["Dialog_No"], false);
 
-            if (response == 0)
+            if (response == ShowDialog.Type.Button.Default)
             {
                 _user = GetUserList().FirstOrDefault(user => user.Id == DbConfig.SelectedProfileId) ?? new UserData();
                 RefreshPage();
             }
-            else if (response == 1)
+            else if (response == ShowDialog.Type.Button.Primary)
             {
                 SaveProfile(currentUser);
             }
@@ -740,7 +740,7 @@ namespace PelraRen.WPF.ViewModels.Windows
 
                     if (!inserted)
                     {
-                        throw new AppException(10051, "Insert failed (retutn id = 0)");
+                        throw new AppException(ErrorCode.Profile.InsertFailed, "Insert failed (retutn id = 0)");
                     }
                 }
                 else
@@ -749,7 +749,7 @@ namespace PelraRen.WPF.ViewModels.Windows
 
                     if (!updated)
                     {
-                        throw new AppException(10052, "Update failed");
+                        throw new AppException(ErrorCode.Profile.UpdateFailed, "Update failed");
                     }
                 }
 
@@ -764,8 +764,8 @@ namespace PelraRen.WPF.ViewModels.Windows
                 {
                     // These codes stand for required fields left empty, and the user sees a
                     // dedicated message for them.
-                    case 10301:
-                    case 10401:
+                    case ErrorCode.Profile.EmailNull:
+                    case ErrorCode.Profile.NameNull:
                         await ShowDialogAsync(LanguageManager.Instance["ProfileController_AlertMessage_EmptyField"], Array.Empty<string>(), "", LanguageManager.Instance["Dialog_OK"], false);
                         break;
                 }
@@ -796,7 +796,7 @@ namespace PelraRen.WPF.ViewModels.Windows
 
                 if (!deleted)
                 {
-                    throw new AppException(10053, "Delete failed");
+                    throw new AppException(ErrorCode.Profile.DeleteFailed, "Delete failed");
                 }
             }
             catch (AppException ex)
@@ -890,12 +890,12 @@ namespace PelraRen.WPF.ViewModels.Windows
         {
             int response = await ShowDialogAsync(LanguageManager.Instance["SettingsController_AlertMessage_AskSaveUser"], new string[] { LanguageManager.Instance["Dialog_Yes"] }, "", LanguageManager.Instance["Dialog_No"], false);
 
-            if (response == 0)
+            if (response == ShowDialog.Type.Button.Default)
             {
                 _user = GetUserList().FirstOrDefault(user => user.Id == DbConfig.SelectedProfileId) ?? new UserData();
                 RefreshPage();
             }
-            else if (response == 1)
+            else if (response == ShowDialog.Type.Button.Primary)
             {
                 SaveProfile(currentUser);
             }
@@ -951,7 +951,7 @@ namespace PelraRen.WPF.ViewModels.Windows
 
                                     int response = await ShowDialogAsync(message, new string[] { LanguageManager.Instance["Dialog_Yes"] }, "", LanguageManager.Instance["Dialog_No"], false);
 
-                                    if (response == 1)
+                                    if (response == ShowDialog.Type.Button.Primary)
                                     {
                                         bool allStored = true;
                                         foreach (Pfm pfm in importAA.PfmList)
@@ -1018,11 +1018,11 @@ namespace PelraRen.WPF.ViewModels.Windows
         {
             int response = await ShowDialogAsync(LanguageManager.Instance["ProfileController_AlertMessage_AskDeleteUser"].Replace("[:EM]", currentUser.Email), new string[] { LanguageManager.Instance["Dialog_Yes"] }, "", LanguageManager.Instance["Dialog_No"], false);
 
-            if (response == 0)
+            if (response == ShowDialog.Type.Button.Default)
             {
                 return;
             }
-            else if (response == 1)
+            else if (response == ShowDialog.Type.Button.Primary)
             {
                 DeleteUser(currentUser);
             }
@@ -1032,7 +1032,7 @@ namespace PelraRen.WPF.ViewModels.Windows
         {
             int response = await ShowDialogAsync(LanguageManager.Instance["TableController_AlertMessage_AskDelete"], new string[] { LanguageManager.Instance["Dialog_Yes"] }, "", LanguageManager.Instance["Dialog_No"], false);
 
-            if (response == 0)
+            if (response == ShowDialog.Type.Button.Default)
             {
                 return;
             }
@@ -1063,13 +1063,13 @@ namespace PelraRen.WPF.ViewModels.Windows
         {
             int response = await ShowDialogAsync(LanguageManager.Instance["TrafficLightsController_AlertMessage_AskBestValue"].Replace("[:VB]", bestValue.ToString()), new string[] { LanguageManager.Instance["Dialog_Yes"] }, "", LanguageManager.Instance["Dialog_No"], false);
 
-            if (response == 0)
+            if (response == ShowDialog.Type.Button.Default)
             {
                 return;
             }
 
             _user.BestValue = bestValue;
-            _user.BestValueType = 1;
+            _user.BestValueType = BestValue.Type.Target;
 
             await UpdateBestValueAsync(_user);
             RefreshPage();
@@ -1139,9 +1139,9 @@ namespace PelraRen.WPF.ViewModels.Windows
                             // so a range with a missing From or To filters out every record.
                             if (measureDateParsed >= dateTimeRangeData.From && measureDateParsed <= dateTimeRangeData.To)
                             {
-                                if (dateTimeRangeData.TimePeriod == 0 ||
-                                    (dateTimeRangeData.TimePeriod == 1 && measureDateParsed.Hour < 12) ||
-                                    (dateTimeRangeData.TimePeriod == 2 && measureDateParsed.Hour >= 12))
+                                if (dateTimeRangeData.TimePeriod == TimePeriod.Type.FullDay ||
+                                    (dateTimeRangeData.TimePeriod == TimePeriod.Type.AM && measureDateParsed.Hour < 12) ||
+                                    (dateTimeRangeData.TimePeriod == TimePeriod.Type.PM && measureDateParsed.Hour >= 12))
                                 {
                                     return true;
                                 }
@@ -1166,8 +1166,8 @@ namespace PelraRen.WPF.ViewModels.Windows
             {
                 From = pfmDataList.Count == 0 ? DateTime.Now : pfmDataList.Min(pfmData => pfmData.MeasureDateTime),
                 To = pfmDataList.Count == 0 ? DateTime.Now : pfmDataList.Max(pfmData => pfmData.MeasureDateTime),
-                TimePeriod = 0,
-                DatePeriod = 0,
+                TimePeriod = TimePeriod.Type.FullDay,
+                DatePeriod = DatePeriod.Type.All,
             };
         }
 

@@ -305,11 +305,11 @@ namespace PelraRen.WPF.Views.Windows
                 switch (result)
                 {
                     case ContentDialogResult.Primary:
-                        return 1;
+                        return Commons.ShowDialog.Type.Button.Primary;
                     case ContentDialogResult.Secondary:
-                        return 2;
+                        return Commons.ShowDialog.Type.Button.Secondary;
                     default:
-                        return 0;
+                        return Commons.ShowDialog.Type.Button.Default;
                 }
             }
         }
