@@ -177,10 +177,6 @@ public static class ErrorCode
         public const int FileNotFound     = Category.Pdf + Field.File + Type.NotFound;  // 66,002
         public const int HtmlNull         = Category.Pdf + Field.Html + Type.Null;      // 66,101
         public const int HtmlInvalid      = Category.Pdf + Field.Html + Type.Invalid;   // 66,104
-        /// <summary>
-        /// Html + RenderFailed gives 60000 + 100 + 56 = 60156, not the 66,156 written beside it;
-        /// the codes are computed, not the comments.
-        /// </summary>
         public const int RenderFailed     = Category.Pdf + Field.Html + Type.RenderFailed; // 66,156
         public const int MergeFailed      = Category.Pdf + Field.Merge + Type.MergeFailed;  // 66,257
         public const int SaveFailed       = Category.Pdf + Field.Save + Type.SaveFailed;    // 66,358
@@ -191,9 +187,6 @@ public static class ErrorCode
 
     public static class Csv
     {
-        /// <summary>
-        /// File + Null is 70000 + 6000 + 1 = 76001, matching the comment.
-        /// </summary>
         public const int FileNull         = Category.Csv + Field.File + Type.Null;            // 76,001
         public const int FileNotFound     = Category.Csv + Field.File + Type.NotFound;        // 76,002
         public const int SaveFailed       = Category.Csv + Field.Save + Type.SaveFailed;      // 76,358

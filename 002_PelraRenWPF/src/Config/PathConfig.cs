@@ -49,8 +49,8 @@ public static class PathConfig
     private static readonly string DefaultAppDataDirectory = Path.Combine(SystemDrive, "Vallerix", "AA+");
 
     /// <summary>
-    /// Only this class can change the setter, and the shown code never reassigns it, so all derived
-    /// paths stay under the default directory.
+    /// Only this class can change the setter, and nothing reassigns it, so all derived paths stay
+    /// under the default directory.
     /// </summary>
     public static string AppDataDirectory { get; private set; } = DefaultAppDataDirectory;
 }

@@ -57,14 +57,14 @@ namespace DeviceCommToolkit.WPF.Services.Packet
                 switch (_deviceType)
                 {
                     case DeviceType.USB.WBPO32G:               // 0x4010
-                    case DeviceType.USB.PF200BT:              // 0x4111
+                    case DeviceType.USB.PF200BT:              // 0x4021
                         transportHead = TransportHeaderLength.USB.WBPO32G;
                         // The second byte carries the full payload length. For example, 00 03 AA
                         // BB CC gives AA BB CC.
                         payloadLength = packetBuffer[1];
                         break;
 
-                    case DeviceType.USB.HT42B564:               // 0x4020
+                    case DeviceType.USB.HT42B564:               // 0x4111
                         transportHead = TransportHeaderLength.USB.HT42B564;
                         // Only the low nibble is the length, because Packet sets the high nibble
                         // to 0xF. For example, 0xF3 gives 3 bytes, so this format allows at most
@@ -72,7 +72,7 @@ namespace DeviceCommToolkit.WPF.Services.Packet
                         payloadLength = packetBuffer[1] & 0x0F;
                         break;
 
-                    case DeviceType.USB.PF200:               // 0x4021
+                    case DeviceType.USB.PF200:               // 0x4020
                         transportHead = TransportHeaderLength.USB.PF200;
                         payloadLength = packetBuffer[1] & 0x0F;
                         break;
@@ -137,7 +137,7 @@ namespace DeviceCommToolkit.WPF.Services.Packet
             switch (_deviceType)
             {
                 case DeviceType.USB.WBPO32G:    // 0x4010
-                case DeviceType.USB.PF200BT:   // 0x4111
+                case DeviceType.USB.PF200BT:   // 0x4021
                     temp = new byte[payloadBuffer.Length + 2];
                     temp[0] = 0x00;
                     // The cast keeps only the low 8 bits of the length, so payloads longer than
@@ -147,7 +147,7 @@ namespace DeviceCommToolkit.WPF.Services.Packet
                     packet = temp;
                     break;
 
-                case DeviceType.USB.HT42B564:    // 0x4020
+                case DeviceType.USB.HT42B564:    // 0x4111
                     temp = new byte[payloadBuffer.Length + 2];
                     temp[0] = 0x00;
                     // The high nibble 0xF marks the length byte. Lengths of 16 or more spill into
@@ -158,7 +158,7 @@ namespace DeviceCommToolkit.WPF.Services.Packet
                     packet = temp;
                     break;
 
-                case DeviceType.USB.PF200:    // 0x4021
+                case DeviceType.USB.PF200:    // 0x4020
                     temp = new byte[payloadBuffer.Length + 2];
                     temp[0] = 0x00;
                     temp[1] = (byte)((payloadBuffer.Length) | 0xF0);
