@@ -37,15 +37,15 @@ public partial class AddUserWindowViewModel : ObservableObject
             // Checks run in order empty, format, duplicate, so only the first failure is reported
             // and the duplicate lookup only sees well-formed addresses.
             if (string.IsNullOrWhiteSpace(ProfileEmail))
-                throw new AppException(10301, "Email Null", null);
+                throw new AppException(ErrorCode.Profile.EmailNull, "Email Null", null);
 
             if (!ValidationHelper.IsValidEmail(ProfileEmail))
-                throw new AppException(10304, "Email invalid", null);
+                throw new AppException(ErrorCode.Profile.EmailInvalid, "Email invalid", null);
 
             // CheckEmailDuplicate must be set before Confirm runs; if it is null, or the lookup
             // fails, the error is shown in a message box below.
             if (CheckEmailDuplicate.Invoke(ProfileEmail))
-                throw new AppException(10303, "Email Duplicate", null);
+                throw new AppException(ErrorCode.Profile.EmailDuplicate, "Email Duplicate", null);
 
             // IsConfirmed is set before closing so the owner can tell confirm from cancel once the
             // window shuts.
@@ -57,7 +57,7 @@ public partial class AddUserWindowViewModel : ObservableObject
         {
             switch (ex.ErrorCode)
             {
-                case 10301:
+                case ErrorCode.Profile.EmailNull:
                     // Email is Null;
                     var msgb1 = new MessageBox()
                     {
@@ -69,7 +69,7 @@ public partial class AddUserWindowViewModel : ObservableObject
                     // Not awaited, so Confirm returns while the message box is still open.
                     msgb1.ShowDialogAsync();
                     break;
-                case 10304:
+                case ErrorCode.Profile.EmailInvalid:
                     // Email IsInvalid
                     var msgb2 = new MessageBox()
                     {
@@ -80,7 +80,7 @@ public partial class AddUserWindowViewModel : ObservableObject
                     };
                     msgb2.ShowDialogAsync();
                     break;
-                case 10303:
+                case ErrorCode.Profile.EmailDuplicate:
                     // Email Is Duplicate
                     var msgb3 = new MessageBox()
                     {
