@@ -6,6 +6,7 @@ using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using PelraRen.WPF.Commons;
+using PelraRen.WPF.Config;
 using PelraRen.WPF.Models.Shared;
 using PelraRen.WPF.Models.UI;
 using PelraRen.WPF.Services;
@@ -146,13 +147,14 @@ public partial class SettingsPageViewModel : PageViewModelBase
         TimeFormatSelected = TimeFormatOptions.FirstOrDefault(Option => Option.Value == currentUser.TimeFormat);
         UnitSelected = UnitOptions.FirstOrDefault(Option => Option.Value == currentUser.UnitType);
         RegionSelected = RegionOptions.FirstOrDefault(Option => Option.Value == currentUser.Region);
+        SyncAfterClearSelected = SyncAfterClearOptions.FirstOrDefault(Option => Option.Value == DbConfig.SyncAfterClear);
 
     }
 
     public void UpdateCurrentUserFromSettings()
     {
         // Date format, time format, unit and region are copied back. The sync-after-clear choice
-        // is hidden and is not part of CurrentUser.
+        // is not part of CurrentUser; it is stored in DbConfig when the save is confirmed.
         CurrentUser.DateFormat = DateFormatSelected.Value;
         CurrentUser.TimeFormat = TimeFormatSelected.Value;
         CurrentUser.UnitType = UnitSelected.Value;

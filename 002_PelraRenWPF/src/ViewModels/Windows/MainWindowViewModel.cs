@@ -897,6 +897,7 @@ namespace PelraRen.WPF.ViewModels.Windows
             }
             else if (response == ShowDialog.Type.Button.Primary)
             {
+                DbConfig.SyncAfterClear = _settingsPageViewModel.SyncAfterClearSelected.Value;
                 SaveProfile(currentUser);
             }
         }
