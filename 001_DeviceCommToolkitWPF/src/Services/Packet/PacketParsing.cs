@@ -22,7 +22,7 @@ namespace DeviceCommToolkit.WPF.Services.Packet
         /// Holds a DeviceType value as a raw uint; any value not listed in the switches makes Payload
         /// and Packet return an empty array.
         /// </summary>
-        private uint _deviceType = 0;
+        private uint _deviceType = DeviceType.Null;
 
         /// <summary>
         /// Provides logic for parsing and constructing packets based on a specified device type. This class

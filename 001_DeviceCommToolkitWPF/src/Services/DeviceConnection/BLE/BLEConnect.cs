@@ -69,7 +69,7 @@ namespace DeviceCommToolkit.WPF.Services.DeviceConnection.BLE
                     OnPairInvoke(true);
                     // The pairing result is not checked; connection goes on and relies on the GATT
                     // service query below to fail if the device is unusable.
-                    bool pair = await Pair(_device.BluetoothAddress);
+                    await Pair(_device.BluetoothAddress);
                     TimerStart();
                     OnPairInvoke(false);
                 }
