@@ -1,3 +1,4 @@
+using DeviceCommToolkit.WPF.Commons;
 using PelraRen.WPF.Models.Shared;
 
 namespace PelraRen.WPF.Commons;
@@ -10,8 +11,8 @@ public static class DeviceList
     /// </summary>
     public static readonly List<UsbDevice> Usb = 
     [
-        new UsbDevice { VendorId = 0x4B4, ProductId = 0x5500, DeviceName = "PF200", DeviceType = 0x4020 },
-        new UsbDevice { VendorId = 0x67B, ProductId = 0x2352, DeviceName = "PF200BTC", DeviceType = 0x4022 }
+        new UsbDevice { VendorId = 0x4B4, ProductId = 0x5500, DeviceName = "PF200", DeviceType = DeviceType.USB.PF200 },
+        new UsbDevice { VendorId = 0x67B, ProductId = 0x2352, DeviceName = "PF200BTC", DeviceType = DeviceType.USB.PF200BTC }
     ];
 
     /// <summary>

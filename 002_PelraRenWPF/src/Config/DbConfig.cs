@@ -18,11 +18,11 @@ namespace PelraRen.WPF.Config
         [Obsolete("此參數在 1.2.0 後已棄用")]
         private const string RegionKey = "Region";
         [Obsolete("此參數在 1.2.0 後已棄用")]
-        private const int DefaultRegion = 0;
+        private const int DefaultRegion = Commons.Region.Type.Other;
 
         // 與裝置 RS485 通訊所使用的度量單位(mxi/kpa)
         private const string UnitKey = "Unit";
-        private const int DefaultUnit = 0;
+        private const int DefaultUnit = Commons.Unit.Type.Metric;
 
         // 目前使用者所選擇的 Profile ID
         private const string SelectedProfileIdKey = "SelectedProfileId";
@@ -30,7 +30,7 @@ namespace PelraRen.WPF.Config
 
         // Cloud 清除資料後要不要詢問是否自動同步
         private const string SyncAfterClearKey = "SyncAfterClear";
-        private const int DefaultSyncAfterClear = 1;
+        private const int DefaultSyncAfterClear = Commons.SyncAfterClear.Type.Clear;
 
         // --- Generic Get/Set ---
         public static string Get(string key, string defaultValue = "")
