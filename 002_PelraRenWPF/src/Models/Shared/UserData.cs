@@ -87,7 +87,7 @@ namespace PelraRen.WPF.Models.Shared
             this.Name = profile.Name ?? "";
             this.Gender = profile.Gender ?? 0;
             // Unlike the other fields, a missing birthday stays null and Age then returns 0.
-            this.Birth = profile.BirthdayDateTime ?? null;
+            this.Birth = profile.BirthdayDateTime;
             this.Height = profile.Height ?? 0;
             this.Weight = profile.Weight ?? 0;
             this.UnitType = profile.UnitType ?? 0;

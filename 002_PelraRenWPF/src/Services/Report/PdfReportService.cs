@@ -46,16 +46,14 @@ namespace PelraRen.WPF.Services.Report
                 {
                     if (byMonths.Count == 1)
                     {
-                        string chartDataHtml = "";
-                        chartDataHtml += BuildChartDataHtml(currentUser, byMonths[0], "PEF", 0);
+                        string chartDataHtml = BuildChartDataHtml(currentUser, byMonths[0], "PEF", 0);
                         coverPageHtml = ReplaceBlockInHtml(coverPageHtml, "Chart", chartHtml);
                         coverPageHtml = ReplaceBlockInHtml(coverPageHtml, "ChartData", chartDataHtml);
                         pageCount++;
                     }
                     else if (byMonths.Count > 1)
                     {
-                        string chartDataHtml = "";
-                        chartDataHtml += BuildChartDataHtml(currentUser, byMonths[0], "PEF", 0);
+                        string chartDataHtml = BuildChartDataHtml(currentUser, byMonths[0], "PEF", 0);
                         chartDataHtml += BuildChartDataHtml(currentUser, byMonths[1], "PEF", 1);
                         coverPageHtml = ReplaceBlockInHtml(coverPageHtml, "Chart", chartHtml);
                         coverPageHtml = ReplaceBlockInHtml(coverPageHtml, "ChartData", chartDataHtml);
@@ -73,7 +71,7 @@ namespace PelraRen.WPF.Services.Report
                     chartPageHtml = ReplaceBlockInHtml(chartPageHtml, "Header", BuildHeaderHtml());
                     chartPageHtml = ReplaceBlockInHtml(chartPageHtml, "Footer", BuildFooterHtml(pageCount));
                     string chartDataHtml = BuildChartDataHtml(currentUser, byMonths[i], "PEF", 0);
-                    if (i + 1 < byMonths.Count) chartDataHtml += BuildChartDataHtml(currentUser, byMonths[i + 1], "PEF", 1); else chartDataHtml += "";
+                    if (i + 1 < byMonths.Count) chartDataHtml += BuildChartDataHtml(currentUser, byMonths[i + 1], "PEF", 1);
                     chartPageHtml = ReplaceBlockInHtml(chartPageHtml, "Chart", chartHtml);
                     chartPageHtml = ReplaceBlockInHtml(chartPageHtml, "ChartData", chartDataHtml);
                     pageCount++;
@@ -89,7 +87,7 @@ namespace PelraRen.WPF.Services.Report
                     chartPageHtml = ReplaceBlockInHtml(chartPageHtml, "Header", BuildHeaderHtml());
                     chartPageHtml = ReplaceBlockInHtml(chartPageHtml, "Footer", BuildFooterHtml(pageCount));
                     string chartDataHtml = BuildChartDataHtml(currentUser, byMonths[i], "FEV1", 0);
-                    if (i + 1 < byMonths.Count) chartDataHtml += BuildChartDataHtml(currentUser, byMonths[i + 1], "FEV1", 1); else chartDataHtml += "";
+                    if (i + 1 < byMonths.Count) chartDataHtml += BuildChartDataHtml(currentUser, byMonths[i + 1], "FEV1", 1);
                     chartPageHtml = ReplaceBlockInHtml(chartPageHtml, "Chart", chartHtml);
                     chartPageHtml = ReplaceBlockInHtml(chartPageHtml, "ChartData", chartDataHtml);
                     pageCount++;

@@ -80,8 +80,7 @@ public partial class DataPageViewModel : PageViewModelBase
 
         // If updated, Write로 쓰기
         if (!trafficLightWindowViewModel.IsUpdateBestValue) return;
-        var bestValue = trafficLightWindowViewModel.BestValue;
-        OnUpdateBestValue?.Invoke(bestValue);
+        OnUpdateBestValue?.Invoke(trafficLightWindowViewModel.BestValue);
     }
     
     [RelayCommand]

@@ -80,7 +80,7 @@ namespace PelraRen.WPF.ViewModels.Pages
         protected override void InitPage()
         {
             // 新建使用者預設啟動編輯模式
-            IsEdited = CurrentUser.IsNew ? true : false;
+            IsEdited = CurrentUser.IsNew;
             // Suppression starts after IsEdited is assigned and ends after all fields are filled,
             // so loading a user's values does not count as an edit; a new user stays in edit mode
             // because IsEdited was set before this.
@@ -208,14 +208,12 @@ namespace PelraRen.WPF.ViewModels.Pages
             // 公制單位格式驗證（數值格式為 0.0 公分）
             else
             {
-                char sep = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator[0];
                 // Any number the current culture can parse is kept exactly as typed; only
                 // unparsable text is replaced by the stored height formatted to one decimal, such
                 // as 172.0.
-                if (!double.TryParse(ProfileHeight, NumberStyles.Any, CultureInfo.CurrentCulture, out double height))
+                if (!double.TryParse(ProfileHeight, NumberStyles.Any, CultureInfo.CurrentCulture, out _))
                 {
-                    height = user.Height;
-                    ProfileHeight = height.ToString($"0.0");
+                    ProfileHeight = user.Height.ToString("0.0");
                 }
             }
         }

@@ -59,37 +59,34 @@ public partial class AddUserWindowViewModel : ObservableObject
             {
                 case ErrorCode.Profile.EmailNull:
                     // Email is Null;
-                    var msgb1 = new MessageBox()
+                    // Not awaited, so Confirm returns while the message box is still open.
+                    new MessageBox()
                     {
                         Title = "Error",
                         Content = LanguageManager.Instance["CreateUserController_AlertMessage_EmptyEmail"],
                         ShowTitle = true,
                         CloseButtonText = "Close",
-                    };
-                    // Not awaited, so Confirm returns while the message box is still open.
-                    msgb1.ShowDialogAsync();
+                    }.ShowDialogAsync();
                     break;
                 case ErrorCode.Profile.EmailInvalid:
                     // Email IsInvalid
-                    var msgb2 = new MessageBox()
+                    new MessageBox()
                     {
                         Title = "Error",
                         Content = LanguageManager.Instance["CreateUserController_AlertMessage_InvalidEmail"],
                         ShowTitle = true,
                         CloseButtonText = "Close",
-                    };
-                    msgb2.ShowDialogAsync();
+                    }.ShowDialogAsync();
                     break;
                 case ErrorCode.Profile.EmailDuplicate:
                     // Email Is Duplicate
-                    var msgb3 = new MessageBox()
+                    new MessageBox()
                     {
                         Title = "Error",
                         Content = LanguageManager.Instance["CreateUserController_AlertMessage_ExistEmail"],
                         ShowTitle = true,
                         CloseButtonText = "Close",
-                    };
-                    msgb3.ShowDialogAsync();
+                    }.ShowDialogAsync();
                     break;
             }
         }

@@ -97,7 +97,6 @@ namespace PelraRen.WPF.Views.Windows
             var workWidth = SystemParameters.WorkArea.Width;   //是工作區的寬度 = 螢幕寬度 - 系統保留區域 (如工作欄)
             var workHeight = SystemParameters.WorkArea.Height;
             var screenWidth = SystemParameters.PrimaryScreenWidth;  //完整螢幕寬度。不受系統工具列影響。用於居中（相對螢幕）
-            var screenHeight = SystemParameters.PrimaryScreenHeight;
 
             // 工作區高度扣掉一些固定邊距（按需調整）
             double availableHeight = Math.Max(0, workHeight - 80);
