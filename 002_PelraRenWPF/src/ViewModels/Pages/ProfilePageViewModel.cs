@@ -20,9 +20,9 @@ namespace PelraRen.WPF.ViewModels.Pages
     {
         #region Icon 欄位
         [ObservableProperty] private string _buttonAddIconEnabled;
-        [ObservableProperty] private string _buttonDeleteProlifeIconEnabled;
+        [ObservableProperty] private string _buttonDeleteProfileIconEnabled;
         [ObservableProperty] private string _buttonSaveIconEnabled;
-        [ObservableProperty] private string _buttonEditProlifeIconEnabled;
+        [ObservableProperty] private string _buttonEditProfileIconEnabled;
         #endregion
 
         #region 個人資料欄位
@@ -34,9 +34,9 @@ namespace PelraRen.WPF.ViewModels.Pages
         [ObservableProperty] private string _profileHeight;
         [ObservableProperty] private double _profileHeightCm;
         /// <summary>
-        /// item1 is whole feet and item2 is inches; inches are shown rounded to a whole number.
+        /// ft is whole feet and inch is inches; inches are shown rounded to a whole number.
         /// </summary>
-        [ObservableProperty] private (int item1, double item2) _profileHeightFtIn;
+        [ObservableProperty] private (int ft, double inch) _profileHeightFtIn;
         [ObservableProperty] private double _profileWeight;
         [ObservableProperty] private string _heightUnit;
         [ObservableProperty] private string _weightUnit;
@@ -109,9 +109,9 @@ namespace PelraRen.WPF.ViewModels.Pages
         private void InitIcons()
         {
             ButtonAddIconEnabled = IconHelper.GetIcon("button_add", "enabled");
-            ButtonDeleteProlifeIconEnabled = IconHelper.GetIcon("button_delete_prolife", "enabled");
+            ButtonDeleteProfileIconEnabled = IconHelper.GetIcon("button_delete_prolife", "enabled");
             ButtonSaveIconEnabled = IconHelper.GetIcon("button_save", "enabled");
-            ButtonEditProlifeIconEnabled = IconHelper.GetIcon("button_edit_prolife", "enabled");
+            ButtonEditProfileIconEnabled = IconHelper.GetIcon("button_edit_prolife", "enabled");
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace PelraRen.WPF.ViewModels.Pages
             ProfileHeight = user.UnitType switch
             {
                 Unit.Type.Metric => $"{ProfileHeightCm:0.0}",
-                Unit.Type.Imperial => $"{ProfileHeightFtIn.item1}'{ProfileHeightFtIn.item2:0}\"",
+                Unit.Type.Imperial => $"{ProfileHeightFtIn.ft}'{ProfileHeightFtIn.inch:0}\"",
             };
             // Weight is shown in the user's own unit, kilograms or pounds, and written back to the
             // matching field on save.
@@ -202,7 +202,7 @@ namespace PelraRen.WPF.ViewModels.Pages
                 string pattern = "^(\\d+)'(\\d+)\\\"$";
                 if (!Regex.Match(ProfileHeight, pattern).Success)
                 {
-                    ProfileHeight = $"{ProfileHeightFtIn.item1}'{ProfileHeightFtIn.item2:0}\"";
+                    ProfileHeight = $"{ProfileHeightFtIn.ft}'{ProfileHeightFtIn.inch:0}\"";
                 }
             }
             // 公制單位格式驗證（數值格式為 0.0 公分）
