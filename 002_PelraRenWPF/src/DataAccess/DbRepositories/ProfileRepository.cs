@@ -193,7 +193,7 @@ WHERE id = @id";
             catch (SqliteException sqlEx)
             {
                 // Code 19 is SQLite's constraint error; only the foreign-key message is mapped to
-                // the PFM-specific error, other constraint failures fall to Unknown.
+                // Profile.DeleteDependency, other constraint failures fall to Unknown.
                 if (sqlEx.SqliteErrorCode == SQLitePCL.raw.SQLITE_CONSTRAINT && sqlEx.Message.Contains("FOREIGN KEY constraint failed"))
                 {
                     throw new AppException(ErrorCode.Profile.DeleteDependency, "Cannot delete profile because related records exist in the PFM table.", sqlEx);

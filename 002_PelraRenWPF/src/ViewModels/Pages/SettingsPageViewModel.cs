@@ -125,8 +125,8 @@ public partial class SettingsPageViewModel : PageViewModelBase
             new() { Label = UnitHelper.GetUnitString(Unit.Type.Metric), Value = Unit.Type.Metric },
             new() { Label = UnitHelper.GetUnitString(Unit.Type.Imperial), Value = Unit.Type.Imperial },
         };
-        // Option values are the integer form of RegionType, so they compare directly with the
-        // stored Region.
+        // Option values are Region.Type constants, so they compare directly with the stored
+        // Region.
         RegionOptions = new ObservableCollection<SelectOptionModel>(){
             new() { Label =  LanguageManager.Instance["Region_Other"], Value = Region.Type.Other },
             new() { Label =  LanguageManager.Instance["Region_USA"], Value = Region.Type.USA },

@@ -67,8 +67,8 @@ namespace PelraRen.WPF.Views.Windows
         }
 
         /// <summary>
-        /// Pages are shown by setting a Frame's Content, so the Frames keep no back history:
-        /// old pages are released and BrowseBack has nowhere to go.
+        /// Each navigation removes its back entry, so the Frames keep no back history: old pages
+        /// are released and BrowseBack has nowhere to go.
         /// </summary>
         private void Frame_Navigated(object sender, System.Windows.Navigation.NavigationEventArgs e)
         {
